@@ -1,0 +1,10 @@
+namespace WeltaTix.Models
+{
+    public enum DestinationType
+    {
+        Home,
+        Work,
+        School,
+        Other
+    }
+}

@@ -1,0 +1,8 @@
+namespace WeltaTix.Models;
+
+public enum FlyoutItemTypes
+{
+	MainMenu,
+	Header,
+	ServiceStatus
+}

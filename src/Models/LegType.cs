@@ -1,0 +1,9 @@
+namespace WeltaTix.Models
+{
+    public enum LegType
+    {
+        Bus,
+        Train,
+        Walk
+    }
+}

@@ -1,0 +1,6 @@
+namespace WeltaTix.Views;
+
+public interface IPopupPage
+{
+	IDictionary<string, object> Parameters { get; set; }
+}

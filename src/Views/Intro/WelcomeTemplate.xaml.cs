@@ -1,0 +1,9 @@
+namespace WeltaTix.Views.Intro;
+
+public partial class WelcomeTemplate : ContentView
+{
+    public WelcomeTemplate()
+    {
+        InitializeComponent();
+    }
+}

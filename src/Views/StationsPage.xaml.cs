@@ -1,0 +1,127 @@
+using CommunityToolkit.Maui.Converters;
+using WeltaTix.ViewModels;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
+using System;
+using iOSSpecific = Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific;
+
+namespace WeltaTix.Views
+{
+    public partial class StationsPage : ContentPage
+    {
+        private SearchBar searchBar;
+        private ScrollView scrollView;
+
+        public StationsPage()
+        {
+            InitializeComponent();
+
+            iOSSpecific.Page.SetUseSafeArea(this, false);
+            iOSSpecific.NavigationPage.SetIsNavigationBarTranslucent(this, true);
+            iOSSpecific.NavigationPage.SetHideNavigationBarSeparator(this, true);
+            iOSSpecific.NavigationPage.SetPrefersLargeTitles(this, true);
+            iOSSpecific.Page.SetModalPresentationStyle(this, iOSSpecific.UIModalPresentationStyle.FormSheet);
+        }
+
+        public StationsPage(StationsPageViewModel viewModel) : this()
+        {
+            BindingContext = viewModel;
+        }
+
+        private void InitializeComponent()
+        {
+            Shell.SetNavBarHasShadow(this, false);
+            Title = "Stations";
+            this.SetAppThemeColor(VisualElement.BackgroundColorProperty, FindResource<Color>("Primary"), FindResource<Color>("PrimaryDark"));
+
+            var titleLabel = new Label
+            {
+                Margin = new Thickness(30, 10, 0, 0),
+                Text = "Stations",
+                Style = FindResource<Style>("TitleLabel")
+            };
+            var titleView = new StackLayout();
+            titleView.Children.Add(titleLabel);
+            NavigationPage.SetTitleView(this, titleView);
+
+            var closeItem = new ToolbarItem { Text = "Close" };
+            closeItem.SetAppTheme<ImageSource>(MenuItem.IconImageSourceProperty, "close_black", "close_white");
+            closeItem.SetBinding(MenuItem.CommandProperty, "CloseCommand");
+            ToolbarItems.Add(closeItem);
+
+            var grid = new Grid
+            {
+                RowDefinitions = new RowDefinitionCollection(new RowDefinition(GridLength.Auto), new RowDefinition(GridLength.Star))
+            };
+            grid.SetAppThemeColor(VisualElement.BackgroundColorProperty, FindResource<Color>("Gray10"), FindResource<Color>("Black"));
+
+            searchBar = new SearchBar { StyleId = "searchBar", Placeholder = "Search" };
+            searchBar.SetBinding(SearchBar.TextProperty, "SearchText");
+            searchBar.SetBinding(SearchBar.SearchCommandProperty, "PerformSearch");
+            searchBar.TextChanged += searchBar_TextChanged;
+            searchBar.SetBinding(SearchBar.SearchCommandParameterProperty, new Binding("Text", source: searchBar));
+            grid.Children.Add(searchBar);
+
+            scrollView = new ScrollView { StyleId = "scrollView" };
+            Grid.SetRow(scrollView, 1);
+
+            var contentLayout = new StackLayout { Padding = new Thickness(20, 0) };
+
+            var searchResultsLayout = new StackLayout();
+            searchResultsLayout.SetBinding(BindableLayout.ItemsSourceProperty, "SearchResults");
+            searchResultsLayout.SetBinding(VisualElement.IsVisibleProperty, new Binding("SearchResults", converter: new IsNotNullConverter()));
+            BindableLayout.SetItemTemplate(searchResultsLayout, new DataTemplate(new SearchResultItemTemplate { root = this }.LoadDataTemplate));
+            contentLayout.Children.Add(searchResultsLayout);
+
+            var stationsLayout = new StackLayout();
+            stationsLayout.SetBinding(VisualElement.IsVisibleProperty, new Binding("SearchResults", converter: new IsNullConverter()));
+            stationsLayout.Children.Add(CreateStationSection("Recent", "RecentStations", new RecentStationItemTemplate { root = this }.LoadDataTemplate));
+            stationsLayout.Children.Add(CreateStationSection("Nearest", "NearestStations", new NearestStationItemTemplate { root = this }.LoadDataTemplate));
+            stationsLayout.Children.Add(CreateStationSection("A-Z", "AllStations", new StationItemTemplate { root = this }.LoadDataTemplate));
+            contentLayout.Children.Add(stationsLayout);
+
+            scrollView.Content = contentLayout;
+            grid.Children.Add(scrollView);
+
+            Content = grid;
+        }
+
+        private static StackLayout CreateStationSection(string title, string itemsPath, Func<object> loadItemTemplate)
+        {
+            var section = new StackLayout();
+            section.SetBinding(VisualElement.IsVisibleProperty, new Binding(itemsPath, converter: new IsListNotNullOrEmptyConverter()));
+
+            var header = new Border
+            {
+                StrokeThickness = 0,
+                Padding = new Thickness(6),
+                Content = new Label
+                {
+                    Text = title,
+                    FontSize = 18,
+                    FontAttributes = FontAttributes.Bold
+                }
+            };
+            header.SetAppThemeColor(VisualElement.BackgroundColorProperty, FindResource<Color>("Gray10"), FindResource<Color>("Black"));
+            section.Children.Add(header);
+
+            var items = new StackLayout();
+            items.SetBinding(BindableLayout.ItemsSourceProperty, itemsPath);
+            BindableLayout.SetItemTemplate(items, new DataTemplate(loadItemTemplate));
+            section.Children.Add(items);
+
+            return section;
+        }
+
+        private static T FindResource<T>(string key)
+        {
+            if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out var value) && value is T typed)
+            {
+                return typed;
+            }
+
+            return default;
+        }
+    }
+}

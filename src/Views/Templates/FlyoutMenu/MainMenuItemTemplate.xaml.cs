@@ -1,0 +1,11 @@
+using Microsoft.Maui.Controls;
+
+namespace WeltaTix.Views.Templates.FlyoutMenu;
+
+public partial class MainMenuItemTemplate : ContentView
+{
+	public MainMenuItemTemplate()
+	{
+		InitializeComponent();
+	}
+}

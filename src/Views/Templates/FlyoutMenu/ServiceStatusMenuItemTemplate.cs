@@ -1,0 +1,8 @@
+namespace WeltaTix.Views.Templates.FlyoutMenu;
+
+/// <summary>
+/// The flyout row view used for ServiceStatusMenuItem entries, chosen by FlyoutOutTemplateSelector.
+/// </summary>
+public class ServiceStatusMenuItemTemplate : ContentView
+{
+}

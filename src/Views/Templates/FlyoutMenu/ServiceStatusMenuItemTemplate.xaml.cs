@@ -1,0 +1,9 @@
+namespace WeltaTix.Views.Templates.FlyoutMenu;
+
+public partial class ServiceStatusMenuItemTemplate : ContentView
+{
+    public ServiceStatusMenuItemTemplate()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,10 @@
+namespace WeltaTix.Views.Templates.JourneyPlanner
+{
+    public partial class TicketTemplate : global::Microsoft.Maui.Controls.ContentView
+    {
+        public TicketTemplate()
+        {
+            InitializeComponent();
+        }
+    }
+}

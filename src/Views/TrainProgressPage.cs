@@ -1,0 +1,228 @@
+using CommunityToolkit.Maui.Converters;
+using WeltaTix.Views.Templates.TrainProgress;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Internals;
+using Microsoft.Maui.Controls.Shapes;
+using Microsoft.Maui.Devices;
+using Microsoft.Maui.Graphics;
+
+namespace WeltaTix.Views;
+
+public partial class TrainProgressPage : ContentPage, IPopupPage
+{
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
+    [global::System.Diagnostics.CodeAnalysis.MemberNotNull("progressScrollView")]
+    [global::System.Diagnostics.CodeAnalysis.MemberNotNull("progressStack")]
+    [global::System.Diagnostics.CodeAnalysis.MemberNotNull("trainIcon")]
+    [global::System.Diagnostics.CodeAnalysis.MemberNotNull("subIcon")]
+    private void InitializeComponent()
+    {
+        INameScope nameScope = NameScope.GetNameScope(this) ?? new NameScope();
+        NameScope.SetNameScope(this, nameScope);
+
+        this.progressScrollView = new ScrollView();
+        this.progressStack = new VerticalStackLayout();
+        this.trainIcon = new Image();
+        this.subIcon = new Image();
+
+        nameScope.RegisterName("progressScrollView", this.progressScrollView);
+        if (this.progressScrollView.StyleId == null)
+            this.progressScrollView.StyleId = "progressScrollView";
+        nameScope.RegisterName("progressStack", this.progressStack);
+        if (this.progressStack.StyleId == null)
+            this.progressStack.StyleId = "progressStack";
+        nameScope.RegisterName("trainIcon", this.trainIcon);
+        if (this.trainIcon.StyleId == null)
+            this.trainIcon.StyleId = "trainIcon";
+        nameScope.RegisterName("subIcon", this.subIcon);
+        if (this.subIcon.StyleId == null)
+            this.subIcon.StyleId = "subIcon";
+
+        var isStringNotNullOrWhiteSpaceConverter = new IsStringNotNullOrWhiteSpaceConverter();
+        var invertedBoolConverter = new InvertedBoolConverter();
+        var resources = new ResourceDictionary
+        {
+            { "IsStringNotNullOrWhiteSpaceConverter", isStringNotNullOrWhiteSpaceConverter },
+            { "InvertedBoolConverter", invertedBoolConverter }
+        };
+
+        this.Title = "Train Progress";
+        this.SetAppThemeColor(BackgroundColorProperty, (Color)FindStaticResource("Gray10"), (Color)FindStaticResource("Black"));
+
+        var title = new Label
+        {
+            Text = "Train Progress",
+            Style = (Style)FindStaticResource("TitleLabel")
+        };
+        var stackLayout = new StackLayout();
+        stackLayout.Children.Add(title);
+        Shell.SetTitleView(this, stackLayout);
+
+        var dataTemplate = new DataTemplate(LoadTrainProgressLineTemplate);
+        this.Resources.Add("TrainProgressLineTemplate", dataTemplate);
+        var dataTemplate2 = new DataTemplate(LoadTrainProgressWithDescriptionTemplate);
+        this.Resources.Add("TrainProgressWithDescriptionTemplate", dataTemplate2);
+        var dataTemplate3 = new DataTemplate(LoadTrainProgressBridgeTemplate);
+        this.Resources.Add("TrainProgressBridgeTemplate", dataTemplate3);
+
+        var trainProgressTemplateSelector = new TrainProgressTemplateSelector
+        {
+            TrainProgressLineTemplate = dataTemplate,
+            TrainProgressWithDescriptionTemplate = dataTemplate2,
+            TrainProgressBridgeTemplate = dataTemplate3
+        };
+        this.Resources.Add("TrainProgressTemplateSelector", trainProgressTemplateSelector);
+        this.Resources.Add(resources);
+
+        var grid = new Grid
+        {
+            Margin = new Thickness(-1, -1, -1, 0)
+        };
+        grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+
+        var border = new Border
+        {
+            StrokeThickness = 0.0,
+            StrokeShape = new RoundRectangle { CornerRadius = new CornerRadius(0.0, 0.0, 15.0, 15.0) },
+            HeightRequest = 100.0,
+            VerticalOptions = LayoutOptions.Start
+        };
+        Grid.SetRow(border, 0);
+        border.SetAppThemeColor(BackgroundColorProperty, (Color)FindStaticResource("Primary"), (Color)FindStaticResource("PrimaryDark"));
+
+        var grid2 = new Grid
+        {
+            Margin = new Thickness(20.0),
+            ColumnDefinitions = new ColumnDefinitionCollection(
+                new ColumnDefinition(GridLength.Auto),
+                new ColumnDefinition(GridLength.Star),
+                new ColumnDefinition(GridLength.Auto)),
+            HorizontalOptions = LayoutOptions.Fill
+        };
+
+        var image = new Image
+        {
+            Source = ImageSource.FromFile("trainprogress"),
+            Aspect = Aspect.AspectFit,
+            HeightRequest = 50.0,
+            WidthRequest = 50.0,
+            Margin = new Thickness(0.0, 0.0, 10.0, 0.0),
+            VerticalOptions = LayoutOptions.Start
+        };
+        Grid.SetColumn(image, 0);
+        grid2.Children.Add(image);
+
+        var stackLayout2 = new StackLayout();
+        Grid.SetColumn(stackLayout2, 1);
+        var label = new Label
+        {
+            FontFamily = "SailecBold",
+            FontSize = 20.0
+        };
+        label.SetBinding(Label.TextProperty, "DepartureModel.Name");
+        stackLayout2.Children.Add(label);
+
+        var horizontalStackLayout = new HorizontalStackLayout();
+        var label2 = new Label
+        {
+            Text = "via",
+            FontSize = 14.0,
+            Margin = new Thickness(0.0, 0.0, 5.0, 0.0)
+        };
+        label2.SetBinding(IsVisibleProperty, new Binding("DepartureModel.Via", converter: isStringNotNullOrWhiteSpaceConverter));
+        horizontalStackLayout.Children.Add(label2);
+        var label3 = new Label
+        {
+            FontFamily = "SailecBold",
+            FontSize = 16.0
+        };
+        label3.SetBinding(Label.TextProperty, "DepartureModel.Via");
+        horizontalStackLayout.Children.Add(label3);
+        stackLayout2.Children.Add(horizontalStackLayout);
+        grid2.Children.Add(stackLayout2);
+
+        var border2 = new Border
+        {
+            StrokeThickness = 0.0,
+            StrokeShape = new RoundRectangle { CornerRadius = new CornerRadius(3.0, 3.0, 3.0, 3.0) },
+            Padding = new Thickness(10.0, 3.0),
+            Margin = new Thickness(15.0, 0.0, 0.0, 0.0),
+            HorizontalOptions = LayoutOptions.End,
+            VerticalOptions = LayoutOptions.End
+        };
+        Grid.SetColumn(border2, 1);
+        border2.SetBinding(BackgroundColorProperty, "DepartureModel.LineModel.Color");
+        var label4 = new Label
+        {
+            TextColor = Colors.White,
+            FontFamily = "SailecBold",
+            VerticalOptions = LayoutOptions.Center,
+            HorizontalOptions = LayoutOptions.Center,
+            HorizontalTextAlignment = TextAlignment.Center,
+            FontSize = 14.0
+        };
+        label4.SetBinding(Label.TextProperty, "DepartureModel.LineModel.Name");
+        border2.Content = label4;
+        grid2.Children.Add(border2);
+        border.Content = grid2;
+        grid.Children.Add(border);
+
+        var activityIndicator = new ActivityIndicator
+        {
+            VerticalOptions = LayoutOptions.Center,
+            HorizontalOptions = LayoutOptions.Center,
+            Margin = new Thickness(0.0, 120.0, 0.0, 20.0)
+        };
+        activityIndicator.SetBinding(IsVisibleProperty, "IsBusy");
+        activityIndicator.SetBinding(ActivityIndicator.IsRunningProperty, "IsBusy");
+        grid.Children.Add(activityIndicator);
+
+        Grid.SetRow(this.progressScrollView, 1);
+        this.progressScrollView.Margin = DeviceInfo.Idiom == DeviceIdiom.Phone
+            ? new Thickness(0)
+            : new Thickness(20, 0, 10, 0);
+
+        var progressGrid = new Grid();
+
+        this.progressStack.ZIndex = 50;
+        this.progressStack.Margin = new Thickness(0.0, 0.0, 0.0, 90.0);
+        this.progressStack.SetBinding(BindableLayout.ItemsSourceProperty, "DepartureModel.Calling");
+        BindableLayout.SetItemTemplateSelector(this.progressStack, trainProgressTemplateSelector);
+        var dataTemplate4 = new DataTemplate(LoadEmptyViewTemplate);
+        BindableLayout.SetEmptyViewTemplate(this.progressStack, dataTemplate4);
+        progressGrid.Children.Add(this.progressStack);
+
+        this.trainIcon.ZIndex = 100;
+        this.trainIcon.IsVisible = false;
+        this.trainIcon.Source = ImageSource.FromFile("trainprogress");
+        Grid.SetColumn(this.trainIcon, 0);
+        this.trainIcon.VerticalOptions = LayoutOptions.Start;
+        this.trainIcon.HorizontalOptions = LayoutOptions.Start;
+        this.trainIcon.HeightRequest = 30.0;
+        this.trainIcon.WidthRequest = 30.0;
+        progressGrid.Children.Add(this.trainIcon);
+
+        this.subIcon.ZIndex = 110;
+        this.subIcon.Opacity = 0.0;
+        this.subIcon.Source = ImageSource.FromFile("submarine");
+        Grid.SetColumn(this.subIcon, 0);
+        this.subIcon.VerticalOptions = LayoutOptions.Start;
+        this.subIcon.HorizontalOptions = LayoutOptions.Start;
+        this.subIcon.HeightRequest = 30.0;
+        this.subIcon.WidthRequest = 30.0;
+        progressGrid.Children.Add(this.subIcon);
+
+        this.progressScrollView.Content = progressGrid;
+        grid.Children.Add(this.progressScrollView);
+        this.Content = grid;
+    }
+
+    private object FindStaticResource(string key)
+    {
+        if (this.Resources.TryGetValue(key, out var value))
+            return value;
+        return Application.Current.Resources[key];
+    }
+}
