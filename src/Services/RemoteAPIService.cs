@@ -15,7 +15,8 @@ public class ApiException : Exception
 
 public class RemoteAPIService
 {
-    const string APILocation = "https://rail-app.example";
+    // WELTATIX_API_URL points the app at another server, such as the rail API stand-in.
+    static readonly string APILocation = Environment.GetEnvironmentVariable("WELTATIX_API_URL") ?? "https://rail-app.example";
 
     private readonly HttpClient client;
 
@@ -67,7 +68,7 @@ public class RemoteAPIService
 
     public async Task<bool> PostProblemReport(ProblemReport report)
     {
-        var response = await client.PostAsync("https://rail-app.example/admin/ProblemReport/ReportIssue", new FormUrlEncodedContent([
+        var response = await client.PostAsync(APILocation + "/admin/ProblemReport/ReportIssue", new FormUrlEncodedContent([
             new KeyValuePair<string, string>("problem_uid", report.UniqueId),
             new KeyValuePair<string, string>("station", report.Station),
             new KeyValuePair<string, string>("name", report.Name),

@@ -1,0 +1,50 @@
+using Microsoft.Maui.Controls.PlatformConfiguration;
+using Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific;
+using NavigationPage = Microsoft.Maui.Controls.NavigationPage;
+
+namespace WeltaTix.Controls
+{
+    /// <summary>
+    /// An Entry drawn without its own background or underline, for use inside the app's bordered boxes.
+    /// </summary>
+    public class BorderlessEntry : Entry
+    {
+        public BorderlessEntry()
+        {
+            BackgroundColor = Colors.Transparent;
+        }
+    }
+
+    /// <summary>
+    /// An Editor drawn without its own background or underline.
+    /// </summary>
+    public class BorderlessEditor : Editor
+    {
+        public BorderlessEditor()
+        {
+            BackgroundColor = Colors.Transparent;
+        }
+    }
+
+    /// <summary>
+    /// A TimePicker drawn without its own background or underline.
+    /// </summary>
+    public class BorderlessTimePicker : TimePicker
+    {
+        public BorderlessTimePicker()
+        {
+            BackgroundColor = Colors.Transparent;
+        }
+    }
+
+    /// <summary>
+    /// A NavigationPage presented as a form sheet where the platform has sheets (tablets).
+    /// </summary>
+    public class NavigationPageSheet : NavigationPage
+    {
+        public NavigationPageSheet(Page root) : base(root)
+        {
+            On<iOS>().SetModalPresentationStyle(UIModalPresentationStyle.FormSheet);
+        }
+    }
+}

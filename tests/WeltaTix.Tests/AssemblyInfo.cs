@@ -1,0 +1,2 @@
+// The app runs on one MAUI Application, Shell and dispatcher per process, so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
