@@ -2,11 +2,11 @@ using WeltaTix.Views;
 using WeltaTix.ViewModels;
 using System;
 using WeltaTix.Views.Intro;
-using WeltaTix.Model;
 using Microsoft.Maui.Animations;
 using static Microsoft.Maui.Devices.DeviceDisplay;
 using Microsoft.AppCenter.Crashes;
 using WeltaTix.Services;
+using WeltaTix.Session;
 
 namespace WeltaTix;
 
@@ -51,7 +51,7 @@ public partial class AppShell : Shell
         }
     }
 
-    protected override void OnAppearing()
+    protected override async void OnAppearing()
     {
         base.OnAppearing();
         var vm = BindingContext as BaseViewModel;
@@ -65,13 +65,16 @@ public partial class AppShell : Shell
         {
             try
             {
-                Shell.Current.GoToAsync(lastRoute);
+                await Shell.Current.GoToAsync(lastRoute);
             }
             catch (Exception ex)
             {
                 Crashes.TrackError(ex);
             }
         }
+
+        if (!SessionHelper.HasUserSeenTheIntro())
+            await Shell.Current.GoToAsync(nameof(Welcome1Page));
     }
 
 
@@ -94,7 +97,8 @@ public partial class AppShell : Shell
 
     void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-        // A selection is made while the flyout is open, so this toggle closes it.
-        Shell.Current.FlyoutIsPresented = !Shell.Current.FlyoutIsPresented;
+        // The view model clears the selection again, which raises this event with nothing selected.
+        if (e.CurrentSelection.Count > 0)
+            Shell.Current.FlyoutIsPresented = false;
     }
 }
