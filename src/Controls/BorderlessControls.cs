@@ -1,6 +1,5 @@
 using Microsoft.Maui.Controls.PlatformConfiguration;
-using Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific;
-using NavigationPage = Microsoft.Maui.Controls.NavigationPage;
+using iOSSpecific = Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific;
 
 namespace WeltaTix.Controls
 {
@@ -44,7 +43,7 @@ namespace WeltaTix.Controls
     {
         public NavigationPageSheet(Page root) : base(root)
         {
-            On<iOS>().SetModalPresentationStyle(UIModalPresentationStyle.FormSheet);
+            iOSSpecific.Page.SetModalPresentationStyle(On<iOS>(), iOSSpecific.UIModalPresentationStyle.FormSheet);
         }
     }
 }
