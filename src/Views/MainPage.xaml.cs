@@ -1,4 +1,4 @@
-using CommunityToolkit.Maui.Core;
+using WeltaTix.Models;
 using WeltaTix.ViewModels;
 
 namespace WeltaTix.Views;
@@ -6,19 +6,24 @@ namespace WeltaTix.Views;
 public partial class MainPage : ContentPage
 {
     private readonly MainPageViewModel _viewModel;
+    private readonly IPreferences preferencesService;
+    private readonly IDispatcherTimer _timer;
 
-    public MainPage()
+    public MainPage(MainPageViewModel viewModel, IPreferences preferencesService)
     {
         InitializeComponent();
+        BindingContext = _viewModel = viewModel;
+        this.preferencesService = preferencesService;
+        _timer = Dispatcher.CreateTimer();
+        _timer.Tick += (s, e) => DownloadIfNeeded();
     }
 
     protected override void OnAppearing()
     {
         base.OnAppearing();
 
-        _timer.PeriodInMilliseconds = 60 * 1000;
+        _timer.Interval = TimeSpan.FromMinutes(1);
 
-        _timer.Tick += (s, e) => DownloadIfNeeded();
         DownloadIfNeeded();
 
         _timer.Start();
@@ -26,11 +31,11 @@ public partial class MainPage : ContentPage
 
     void DownloadIfNeeded()
     {
-        var updateDeferred = preferencesService.Get(Preference.UpdatingLiveTimesDeferred, 0);
+        var updateDeferred = preferencesService.Get(Preference.UpdatingLiveTimesDeferred, 0L);
 
         if (updateDeferred < DateTime.Now.ToFileTimeUtc())
         {
-            _viewModel.LoadLiveTimesCommand.Execute(bannerView.CurrentItem as Banner);
+            _viewModel.LoadLiveTimesCommand.Execute(bannerView.CurrentItem as AlertBannerModel);
         }
     }
 
@@ -47,7 +52,16 @@ public partial class MainPage : ContentPage
 
         if (dim > 0)
         {
-            scrollview.HeightRequest = dim / 1.5;
+            bannerView.HeightRequest = dim / 1.5;
         }
     }
+}
+
+/// <summary>
+/// Preference keys. UpdatingLiveTimesDeferred holds a file time (UTC) before which the live times
+/// are not reloaded.
+/// </summary>
+public static class Preference
+{
+    public const string UpdatingLiveTimesDeferred = "updating_live_times_deferred";
 }
