@@ -34,11 +34,13 @@ namespace WeltaTix.Models
 
         public AlertDays DaysOfWeek { get; set; }
 
-        [JsonTimeSpanTicksFormat]
-        public TimeSpan StartTime { get; set; }
+        private TimeSpan startTime, endTime;
 
         [JsonTimeSpanTicksFormat]
-        public TimeSpan EndTime { get; set; }
+        public TimeSpan StartTime { get => startTime; set => SetProperty(ref startTime, value); }
+
+        [JsonTimeSpanTicksFormat]
+        public TimeSpan EndTime { get => endTime; set => SetProperty(ref endTime, value); }
 
         public string Updated { get; set; }
 

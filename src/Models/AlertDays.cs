@@ -1,5 +1,6 @@
 namespace WeltaTix.Models
 {
+    [Flags]
     public enum AlertDays
     {
         Monday = 64,
@@ -8,6 +9,7 @@ namespace WeltaTix.Models
         Thursday = 8,
         Friday = 4,
         Saturday = 2,
-        Sunday = 1
+        Sunday = 1,
+        Weekdays = Monday | Tuesday | Wednesday | Thursday | Friday
     }
 }

@@ -68,7 +68,7 @@ namespace WeltaTix.Services
         public void RemoveDestination(DestinationModel item)
         {
             List<DestinationModel> allDests = LoadItems();
-            allDests.RemoveAll(d => d.Crs == item.Crs);
+            allDests.RemoveAll(d => d.Id == item.Id);
             SaveItems(allDests);
         }
     }

@@ -4,11 +4,9 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Maui.Storage;
-using WeltaTix.Constants;
 using WeltaTix.Extensions;
 using WeltaTix.Models;
 using WeltaTix.Models.Data;
-using WeltaTix.Models.Responses;
 using Plugin.Firebase.CloudMessaging;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Networking;
@@ -146,10 +144,10 @@ namespace WeltaTix.Services
 
         async Task<List<Alert>> GetRemoteNotifications()
         {
-            string notificationToken = await RegisterForRemoteNotifications();
-            string instanceId = await GetDeviceId();
+            notificationToken = await RegisterForRemoteNotifications();
+            instanceId = await GetDeviceId();
             string currentVersion = VersionTracking.CurrentVersion; //current version
-            var alerts = await remoteAPIService.GetAlerts(notificationToken, instanceId, DeviceType(), currentVersion);
+            var alerts = await remoteAPIService.GetAlerts(notificationToken, instanceId, DeviceType(), currentVersion, true, true, true);
 
             List<DestinationModel> destinations = await myJourneysService.GetDestinations();
             foreach (Alert alert in alerts)
@@ -186,10 +184,12 @@ namespace WeltaTix.Services
 
     public class Notification : Microsoft.Maui.ApplicationModel.Permissions.BasePlatformPermission
     {
+#if ANDROID
         public override (string androidPermission, bool isRuntime)[] RequiredPermissions => new List<(string androidPermission, bool isRuntime)>
         {
             (Android.Manifest.Permission.PostNotifications, true)
         }.ToArray();
+#endif
     }
 
     public class ErrorRegisteringException : Exception
