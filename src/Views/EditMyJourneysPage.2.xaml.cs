@@ -7,12 +7,6 @@ namespace WeltaTix.Views;
 
 public partial class EditMyJourneysPage : ContentPage
 {
-	public EditMyJourneysPage(EditJourneysViewModel viewModel)
-	{
-		InitializeComponent();
-		BindingContext = viewModel;
-    }
-
 	private void InitializeComponent()
 	{
 		var isTablet = DeviceInfo.Idiom == DeviceIdiom.Tablet;
@@ -190,4 +184,7 @@ public partial class EditMyJourneysPage : ContentPage
 	}
 
 	private static T Resource<T>(string key) => (T)Application.Current!.Resources[key];
+
+	// The empty view of the destinations list.
+	private class cu { public EditMyJourneysPage root; public object[] parentValues; public object LoadDataTemplate() => new Label { Text = "Add your regular destinations to see immediate journey times from the nearest station.", Margin = new Thickness(20, 0) }; }
 }

@@ -4,20 +4,6 @@ namespace WeltaTix.Views
 {
     public partial class EditMyJourneysPage : ContentPage
     {
-        public EditMyJourneysPage()
-        {
-            try
-            {
-                InitializeComponent();
-                BindingContext = new EditMyJourneysViewModel();
-            }
-            catch(Exception ex)
-            {
-                // If InitializeComponent throws, the view model is never assigned.
-                DisplayAlert("XAML Exception", ex.Message, "OK");
-            }
-        }
-
         /// <summary>
         /// The factory runs once per realised item, so each row gets its own views and bindings.
         /// </summary>
@@ -126,5 +112,8 @@ namespace WeltaTix.Views
                 return value;
             return null;
         }
+
+        // A row of the destinations list.
+        private class ct { public EditMyJourneysPage root; public object[] parentValues; public object LoadDataTemplate() => root.CreateJourneyItemTemplate().CreateContent(); }
     }
 }

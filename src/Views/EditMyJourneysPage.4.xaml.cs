@@ -1,4 +1,3 @@
-using WeltaTix.ViewModels;
 using System;
 
 using CommunityToolkit.Maui.Converters;
@@ -16,18 +15,8 @@ namespace WeltaTix.Views;
 
 public partial class EditMyJourneysPage : ContentPage
 {
-    public EditMyJourneysPage (EditMyJourneysViewModel editMyJourneysViewModel)
-	{
-		InitializeComponent();
-        this.BindingContext = editMyJourneysViewModel;
-	}
-
-    private object FindResource(string key)
-    {
-        if (Resources.TryGetValue(key, out var value))
-            return value;
-        return Application.Current?.Resources[key];
-    }
+    // An alert card of the alerts list.
+    private class cv { public EditMyJourneysPage root; public object[] parentValues; public object LoadDataTemplate() => root.CreateJourneyItemView(); }
 
     private View CreateJourneyItemView()
     {

@@ -1,4 +1,3 @@
-using WeltaTix.Services.DataAccess;
 using WeltaTix.ViewModels;
 
 namespace WeltaTix.Views
