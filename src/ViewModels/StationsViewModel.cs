@@ -74,8 +74,8 @@ namespace WeltaTix.ViewModels
 			{
 				await GoToPage("DeparturesPage", new
 				{
-					CRS = selected.CrsCode,
-					Id = Guid.NewGuid()
+					Crs = selected.CrsCode,
+					ParamInstance = Guid.NewGuid()
 				});
 			}
 
@@ -108,10 +108,10 @@ namespace WeltaTix.ViewModels
 
         public override async Task LoadData()
         {
+			RecentStations = await stationsService.GetRecentStations();
 			if (isNew)
 			{
 				isNew = false;
-				RecentStations = await stationsService.GetRecentStations();
 				AllStations = await stationsService.GetStations(true);
 			}
 			GetLocation();
@@ -122,7 +122,7 @@ namespace WeltaTix.ViewModels
 			var location = await geolocation.GetLastKnownLocationAsync();
 
 			if (location == null ||
-				location.Timestamp.Subtract(DateTimeOffset.Now).TotalMinutes > -10)
+				location.Timestamp.Subtract(DateTimeOffset.Now).TotalMinutes < -10)
 			{
 				location = await geolocation.GetLocationAsync();
 			}

@@ -1,8 +1,12 @@
 using CommunityToolkit.Maui.Converters;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using WeltaTix.Converters;
+using WeltaTix.Models.Data;
 using WeltaTix.ViewModels;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
+using Microsoft.Maui.Controls.PlatformConfiguration;
 using System;
 using iOSSpecific = Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific;
 
@@ -13,7 +17,7 @@ namespace WeltaTix.Views
         private SearchBar searchBar;
         private ScrollView scrollView;
 
-        public StationsPage()
+        public StationsPage(StationsViewModel viewModel)
         {
             InitializeComponent();
 
@@ -21,12 +25,41 @@ namespace WeltaTix.Views
             iOSSpecific.NavigationPage.SetIsNavigationBarTranslucent(this, true);
             iOSSpecific.NavigationPage.SetHideNavigationBarSeparator(this, true);
             iOSSpecific.NavigationPage.SetPrefersLargeTitles(this, true);
-            iOSSpecific.Page.SetModalPresentationStyle(this, iOSSpecific.UIModalPresentationStyle.FormSheet);
+            iOSSpecific.Page.SetModalPresentationStyle(On<iOS>(), iOSSpecific.UIModalPresentationStyle.FormSheet);
+            BindingContext = viewModel;
         }
 
-        public StationsPage(StationsPageViewModel viewModel) : this()
+        /// <summary>
+        /// Opens the stations list modally as a picker; the chosen station, or null when it is closed.
+        /// </summary>
+        public static async Task<Station> ChooseStation()
         {
-            BindingContext = viewModel;
+            var chosen = new TaskCompletionSource<Station>();
+            var page = Ioc.Default.GetService<StationsPage>();
+            var viewModel = (StationsViewModel)page.BindingContext;
+            viewModel.IsModal = true;
+            viewModel.OnStationSelected = station => chosen.TrySetResult(station);
+            await Shell.Current.Navigation.PushModalAsync(new NavigationPage(page));
+            return await chosen.Task;
+        }
+
+        protected override async void OnAppearing()
+        {
+            base.OnAppearing();
+
+            var viewModel = (StationsViewModel)BindingContext;
+            if (!viewModel.IsModal)
+            {
+                // Close belongs to the picker; the page in the shell has nothing to close.
+                ToolbarItems.Clear();
+            }
+            await viewModel.LoadData();
+        }
+
+        private void searchBar_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            // Lists matches as the text changes; cleared text brings back the station lists.
+            searchBar.SearchCommand?.Execute(e.NewTextValue);
         }
 
         private void InitializeComponent()
@@ -124,4 +157,39 @@ namespace WeltaTix.Views
             return default;
         }
     }
+
+    /// <summary>
+    /// A station row of the lists; tapping it chooses the station.
+    /// </summary>
+    public class StationItemTemplate
+    {
+        public StationsPage root;
+        protected virtual bool showDistance => false;
+
+        public object LoadDataTemplate()
+        {
+            var row = new Grid { Padding = new Thickness(6, 12), ColumnDefinitions = new ColumnDefinitionCollection(new ColumnDefinition(GridLength.Star), new ColumnDefinition(GridLength.Auto)) };
+            var name = new Label { FontSize = 16, VerticalOptions = LayoutOptions.Center };
+            name.SetBinding(Label.TextProperty, "Name");
+            row.Children.Add(name);
+            if (showDistance)
+            {
+                var distance = new Label { FontSize = 14, VerticalOptions = LayoutOptions.Center };
+                distance.SetBinding(Label.TextProperty, new Binding("DistanceFromCurrentLocation", converter: new DistanceConverter()));
+                Grid.SetColumn(distance, 1);
+                row.Children.Add(distance);
+            }
+            var tap = new TapGestureRecognizer();
+            tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.SelectionChanged", source: root));
+            tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
+            row.GestureRecognizers.Add(tap);
+            return row;
+        }
+    }
+
+    public class SearchResultItemTemplate : StationItemTemplate { }
+
+    public class RecentStationItemTemplate : StationItemTemplate { }
+
+    public class NearestStationItemTemplate : StationItemTemplate { protected override bool showDistance => true; }
 }

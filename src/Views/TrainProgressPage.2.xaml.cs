@@ -1,4 +1,3 @@
-using WeltaTix.Common.Controls;
 using WeltaTix.Views.Templates.TrainProgress;
 using Microsoft.Maui.Controls;
 
@@ -9,5 +8,7 @@ namespace WeltaTix.Views {
         /// </summary>
         private DataTemplate TrainProgressWithDescriptionItemTemplate =>
             new DataTemplate(() => new TrainProgressWithDescriptionTemplate());
+
+        private object LoadTrainProgressWithDescriptionTemplate() => TrainProgressWithDescriptionItemTemplate.CreateContent();
     }
 }

@@ -10,4 +10,6 @@ public partial class TrainProgressPage : ContentPage, IPopupPage
     /// Factory runs on each use, so every bridge row gets its own view.
     /// </summary>
     private readonly DataTemplate bridgeTemplate = new DataTemplate(() => new TrainProgressBridgeTemplate());
+
+    private object LoadTrainProgressBridgeTemplate() => bridgeTemplate.CreateContent();
 }

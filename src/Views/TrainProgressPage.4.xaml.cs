@@ -1,14 +1,31 @@
 using WeltaTix.ViewModels;
+using WeltaTix.Views.Templates.TrainProgress;
 using CommunityToolkit.Maui.Views;
 
 namespace WeltaTix.Views;
 
 public partial class TrainProgressPage : ContentPage, IPopupPage
 {
-    public TrainProgressPage()
+    public TrainProgressPage(TrainProgressViewModel viewModel)
     {
         InitializeComponent();
+        BindingContext = viewModel;
     }
+
+    public IDictionary<string, object> Parameters
+    {
+        get => parameters;
+        set
+        {
+            parameters = value;
+            (BindingContext as IQueryAttributable)?.ApplyQueryAttributes(value);
+        }
+    }
+    private IDictionary<string, object> parameters;
+
+    private object LoadTrainProgressLineTemplate() => new TrainProgressLineTemplate();
+
+    private object LoadEmptyViewTemplate() => CreateBusyIndicatorTemplate().CreateContent();
 
     private static DataTemplate CreateBusyIndicatorTemplate()
     {

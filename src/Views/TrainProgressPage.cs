@@ -11,6 +11,11 @@ namespace WeltaTix.Views;
 
 public partial class TrainProgressPage : ContentPage, IPopupPage
 {
+    private ScrollView progressScrollView;
+    private VerticalStackLayout progressStack;
+    private Image trainIcon;
+    private Image subIcon;
+
     [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
     [global::System.Diagnostics.CodeAnalysis.MemberNotNull("progressScrollView")]
     [global::System.Diagnostics.CodeAnalysis.MemberNotNull("progressStack")]

@@ -10,12 +10,14 @@ namespace WeltaTix.Views.Templates.TrainProgress
         public DataTemplate TrainProgressBridgeTemplate { get; set; }
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
         {
-            if (item is TrainProgressModel)
+            if (item is TunnelModel)
             {
-                return TrainProgressLineTemplate;
+                return TrainProgressBridgeTemplate;
             }
 
-            return TrainProgressBridgeTemplate;
+            return string.IsNullOrWhiteSpace((item as TrainProgressModel)?.Description)
+                ? TrainProgressLineTemplate
+                : TrainProgressWithDescriptionTemplate;
         }
     }
 }
