@@ -2,13 +2,18 @@
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 using RailApi;
 
 RailApiServer.Create(args).Run();
 
 namespace RailApi
 {
-    public record AlertRecord(int Id, int DaysOfWeek, long StartTime, long EndTime, string Updated, string StartCRS, string EndCRS);
+    public record AlertRecord(int Id, int DaysOfWeek, long StartTime, long EndTime, string Updated, string StartCRS, string EndCRS)
+    {
+        /// <summary>The device's notification token (userdeviceid) the alert was saved with.</summary>
+        [JsonIgnore] public string Device { get; init; }
+    }
 
     /// <summary>What devices and users sent: alerts per instance id and problem reports.</summary>
     public class RailApiState
@@ -162,7 +167,7 @@ namespace RailApi
                     var index = list.FindIndex(a => a.Id == id);
                     if (id != 0 && index < 0) return Results.Json(false);
                     var alert = new AlertRecord(id == 0 ? state.NextAlertId() : id, body.GetProperty("days").GetInt32(), start.Ticks, end.Ticks,
-                        DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture), Str(body, "startingCRS"), Str(body, "endingCRS"));
+                        DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture), Str(body, "startingCRS"), Str(body, "endingCRS")) { Device = Str(body, "userdeviceid") };
                     if (index < 0) list.Add(alert); else list[index] = alert;
                     Console.WriteLine($"SaveAlert instance={instance} device={Str(body, "userdeviceid")} type={body.GetProperty("devicetype")} " +
                         $"alert={alert.Id} days={alert.DaysOfWeek} {start:hh\\:mm}-{end:hh\\:mm} {alert.StartCRS}->{alert.EndCRS}");
