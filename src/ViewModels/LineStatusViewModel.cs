@@ -28,6 +28,8 @@ namespace WeltaTix.ViewModels
 
         private readonly RainbowBoardService rainbowBoardService;
 
+        private static Color ToColor(string color) => color.ToColor();
+
         private Dictionary<string, IList<MapLineSection>> RouteSections;
 
         public LineStatusViewModel(RainbowBoardService rainbowBoardService)
@@ -60,7 +62,7 @@ namespace WeltaTix.ViewModels
                 { "403", new List<MapLineSection>{ Section_Southport, Section_Central, Section_HuntsCross } },
                 { "404", new List<MapLineSection>{ Section_WestKirby, Section_BHeadNorth, Section_Loop } },
                 { "405", new List<MapLineSection>{ Section_NewBrighton, Section_BHeadNorth, Section_Loop } },
-                { "406", new List<MapLineSection>{ Section_EPort, Section_Hooton, Section_Loop } },
+                { "406", new List<MapLineSection>{ Section_Chester, Section_Hooton, Section_Loop } },
                 { "407", new List<MapLineSection>{ Section_EPort, Section_Hooton, Section_Loop } }
             };
 
@@ -99,7 +101,7 @@ namespace WeltaTix.ViewModels
                 };
             }
 
-            UpdatedStatus.Invoke(this, new EventArgs());
+            UpdatedStatus?.Invoke(this, new EventArgs());
         }
 
         private void CreateNorthernSections()

@@ -1,14 +1,17 @@
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices.Sensors;
 using Microsoft.Maui.Maps;
+using MvvmHelpers;
 using WeltaTix.Extensions;
 using WeltaTix.Models.Data;
 using WeltaTix.Services;
 using System;
 using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
+using System.Windows.Input;
 
 namespace WeltaTix.ViewModels
 {
@@ -19,6 +22,11 @@ namespace WeltaTix.ViewModels
 
         public Action<Location, Distance?> UpdateMapLocation { get; internal set; }
 
+        private bool isStationSelected;
+        public bool IsStationSelected { get => isStationSelected; set => SetProperty(ref isStationSelected, value); }
+
+        public ICommand ChangeSelectionCommand { get; }
+
         public MapViewModel(LineStatusViewModel lineStatusViewModel, StationsService stationsService,
             IGeolocation geolocation, RatingService ratingService)
             : base(stationsService, geolocation, ratingService)
@@ -26,6 +34,7 @@ namespace WeltaTix.ViewModels
             LineStatusViewModel = lineStatusViewModel;
             this.ratingService = ratingService;
             Stations = new ObservableRangeCollection<Station>();
+            ChangeSelectionCommand = new Command(() => IsStationSelected = false);
         }
 
         private bool? showingLargeIcon = null;
@@ -72,6 +81,16 @@ namespace WeltaTix.ViewModels
         protected override void StationSelected(Station station)
         {
             UpdateMapLocation?.Invoke(station.Location, Distance.FromMeters(500));
+            IsStationSelected = true;
+        }
+
+        protected override void OnPropertyChanged(PropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            if (e.PropertyName == nameof(Station) && Station != null)
+            {
+                StationSelected(Station);
+            }
         }
     }
 }
