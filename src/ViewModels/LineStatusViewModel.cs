@@ -62,8 +62,8 @@ namespace WeltaTix.ViewModels
                 { "403", new List<MapLineSection>{ Section_Southport, Section_Central, Section_HuntsCross } },
                 { "404", new List<MapLineSection>{ Section_WestKirby, Section_BHeadNorth, Section_Loop } },
                 { "405", new List<MapLineSection>{ Section_NewBrighton, Section_BHeadNorth, Section_Loop } },
-                { "406", new List<MapLineSection>{ Section_Chester, Section_Hooton, Section_Loop } },
-                { "407", new List<MapLineSection>{ Section_EPort, Section_Hooton, Section_Loop } }
+                { "406", new List<MapLineSection>{ Section_EPort, Section_Hooton, Section_Loop } },
+                { "407", new List<MapLineSection>{ Section_Chester, Section_Hooton, Section_Loop } }
             };
 
             this.rainbowBoardService = rainbowBoardService;
