@@ -7,6 +7,7 @@ using static Microsoft.Maui.Devices.DeviceDisplay;
 using Microsoft.AppCenter.Crashes;
 using WeltaTix.Services;
 using WeltaTix.Session;
+using CommunityToolkit.Mvvm.DependencyInjection;
 
 namespace WeltaTix;
 
@@ -73,8 +74,9 @@ public partial class AppShell : Shell
             }
         }
 
+        // Shown before the window has its handler, when route pages cannot be made yet.
         if (!SessionHelper.HasUserSeenTheIntro())
-            await Shell.Current.GoToAsync(nameof(Welcome1Page));
+            await Navigation.PushAsync(Ioc.Default.GetService<Welcome1Page>());
     }
 
 
