@@ -1,3 +1,4 @@
+using WeltaTix.Models;
 using WeltaTix.ViewModels;
 using WeltaTix.Views.Templates.TrainProgress;
 using CommunityToolkit.Maui.Views;
@@ -10,6 +11,29 @@ public partial class TrainProgressPage : ContentPage, IPopupPage
     {
         InitializeComponent();
         BindingContext = viewModel;
+        viewModel.PropertyChanged += (s, e) =>
+        {
+            if (e.PropertyName == nameof(TrainProgressViewModel.CurrentProgress))
+                ShowCurrentStop(viewModel.CurrentProgress);
+        };
+    }
+
+    /// <summary>
+    /// Puts the train beside the row of the stop it is heading for and scrolls that row into view.
+    /// </summary>
+    private void ShowCurrentStop(ITrainProgressModel stop)
+    {
+        var row = progressStack.Children.OfType<View>().FirstOrDefault(v => v.BindingContext == stop);
+        trainIcon.IsVisible = row != null;
+        if (row == null)
+            return;
+
+        SemanticProperties.SetDescription(trainIcon, stop.Name);
+        trainIcon.TranslationX = 25;
+        void Place() => trainIcon.TranslationY = row.Y + (row.Height - trainIcon.HeightRequest) / 2;
+        row.SizeChanged += (s, e) => Place();
+        Place();
+        _ = progressScrollView.ScrollToAsync(row, ScrollToPosition.Center, false);
     }
 
     public IDictionary<string, object> Parameters
