@@ -27,9 +27,8 @@ public static class HostApp
     }
 
     /// <summary>Installs the device, starts the app and its window, and runs the loop until the first page has settled.</summary>
-    public static Window Start(string dataDir = null)
+    public static Window Start(string dataDir = null) => OnLoop(() =>
     {
-        Loop.Main.Enter();
         DispatcherProvider.SetCurrent(Loop.Main);
         Device.Install(dataDir ?? DefaultDataDir());
         Http.Watch();
@@ -67,6 +66,21 @@ public static class HostApp
         }
         Loop.Main.Settle(SettleTime, SettleCap);
         return Window;
+    });
+
+    /// <summary>Runs on the calling thread as the main thread, then gives the thread its own SynchronizationContext back (a test runner's, say).</summary>
+    static T OnLoop<T>(Func<T> run)
+    {
+        var previous = SynchronizationContext.Current;
+        try
+        {
+            Loop.Main.Enter();
+            return run();
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(previous);
+        }
     }
 
     /// <summary>What Android's shell renderer does for the shown ShellContent: create its page (from its template, through the services) and make it appear.</summary>
@@ -98,17 +112,16 @@ public static class HostApp
     }
 
     /// <summary>Runs the loop for a while (timers, delays) without touching anything.</summary>
-    public static void Wait(double seconds) => Loop.Main.RunFor(TimeSpan.FromSeconds(seconds));
+    public static void Wait(double seconds) => OnLoop(() => { Loop.Main.RunFor(TimeSpan.FromSeconds(seconds)); return 0; });
 
-    /// <summary>Does one action line (see README: tap, type, search, swipe, toggle, time, date, flyout, back, go, wait, answer, resume), lets the app settle, and returns the screen.</summary>
-    public static string Do(string line)
+    /// <summary>Does one action line (tap, type, search, swipe, toggle, time, date, map, flyout, back, go, wait, answer, resume), lets the app settle, and returns the screen.</summary>
+    public static string Do(string line) => OnLoop(() =>
     {
-        Loop.Main.Enter();
         var message = Act(line.Trim());
         Loop.Main.Settle(SettleTime, SettleCap);
         var screen = Render();
         return message == null ? screen : message + Environment.NewLine + screen;
-    }
+    });
 
     static string Act(string line)
     {
@@ -137,13 +150,20 @@ public static class HostApp
                 if (verb != "search") (field, value) = SplitField(rest);
                 return Touch(field, n => Accepts(n.Element, verb), n => Enter(n.Element, value));
             case "toggle":
-                return Touch(rest, n => n.Element is Switch or CheckBox, n => n.Tap());
+                return Touch(rest, n => n.Element is Switch or CheckBox or RadioButton, n => n.Tap());
             case "swipe":
-                return Touch(rest, n => n.Element is SwipeView, n =>
+                return Touch(rest, n => SwipeOf(n.Element) != null, n =>
                 {
-                    var item = ((SwipeView)n.Element).RightItems.Concat(((SwipeView)n.Element).LeftItems).FirstOrDefault();
-                    if (item is Microsoft.Maui.ISwipeItem swipeItem) swipeItem.OnInvoked();
+                    var swipe = SwipeOf(n.Element);
+                    var item = swipe.RightItems.Concat(swipe.LeftItems).FirstOrDefault();
+                    (item as Microsoft.Maui.ISwipeItem)?.OnInvoked();
                 });
+            case "map":
+                var map = (Screen.CurrentPage() as IVisualTreeElement)?.GetVisualTreeDescendants().OfType<Microsoft.Maui.Controls.Maps.Map>().FirstOrDefault();
+                var at = rest.Split(',');
+                if (map == null || at.Length != 2) return "(map LAT,LON: needs a map on the page)";
+                map.SendMapClicked(new Location(double.Parse(at[0], CultureInfo.InvariantCulture), double.Parse(at[1], CultureInfo.InvariantCulture)));
+                return null;
             case "flyout":
                 if (shell == null) return "(no flyout)";
                 shell.FlyoutIsPresented = true;
@@ -170,9 +190,11 @@ public static class HostApp
                 window.Activated();
                 return null;
             default:
-                return $"(unknown action '{verb}': tap, type, search, swipe, toggle, time, date, flyout, back, go, wait, answer, resume, quit)";
+                return $"(unknown action '{verb}': tap, type, search, swipe, toggle, time, date, map, flyout, back, go, wait, answer, resume, quit)";
         }
     }
+
+    static SwipeView SwipeOf(Element e) => e == null ? null : e as SwipeView ?? SwipeOf(e.Parent);
 
     static bool Same(string a, string b) => !string.IsNullOrEmpty(b) && string.Equals(a.Trim(), b.Trim(), StringComparison.OrdinalIgnoreCase);
 

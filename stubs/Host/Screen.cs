@@ -1,9 +1,9 @@
 // Stands in for Android (the device and MAUI's Android platform): the screen, drawn as text, and what can be touched on it.
-using System.Collections;
 using System.Globalization;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Microsoft.Maui.Controls;
+using MapView = Microsoft.Maui.Controls.Maps.Map;
 
 namespace WeltaTix.Host;
 
@@ -25,6 +25,7 @@ public sealed class Screen
     public readonly List<Node> Nodes = new();
     public Page Page { get; private set; }
     string lastText;
+    int count;
     static readonly ConditionalWeakTable<ItemsView, Dictionary<(object, DataTemplate), View>> itemViews = new();
 
     public override string ToString() => string.Join(Environment.NewLine, Lines);
@@ -55,6 +56,8 @@ public sealed class Screen
             screen.Lines.Add($"== {Title(page)} ==");
             if (page != null)
             {
+                // the title bar: the title view's buttons (its texts are the title) and the toolbar items
+                if ((Shell.GetTitleView(page) ?? NavigationPage.GetTitleView(page)) is { } titleView) screen.Walk(titleView, 1, new List<string>());
                 foreach (var item in page.ToolbarItems)
                     screen.Group(item, 1, null, ["(toolbar) " + item.Text], ((IMenuItemController)item).Activate);
                 screen.Walk(page, 1, null);
@@ -90,11 +93,8 @@ public sealed class Screen
     Node Group(Element e, int depth, Element content, IEnumerable<string> own, Action tap)
     {
         var node = new Node { Element = e, Tap = tap ?? TapAction(e) };
-        if (node.Tap != null)
-        {
-            node.Number = Nodes.Count + 1;
-            Nodes.Add(node);
-        }
+        if (node.Tap != null) node.Number = ++count;
+        Nodes.Add(node);
         int line = Lines.Count;
         Lines.Add(null);
         foreach (var text in own.Select(Readable)) if (text != "") node.Texts.Add(text);
@@ -112,12 +112,13 @@ public sealed class Screen
         return node;
     }
 
-    void Field(Element e, int depth, string shown, Action tap = null, params string[] names)
+    /// <summary>An input: its kind, its name (placeholder, or the text before it) and its value.</summary>
+    void Field(Element e, int depth, string kind, string name, string value, Action tap = null)
     {
-        var node = new Node { Element = e, Number = Nodes.Count + 1, Label = lastText, Tap = tap };
-        node.Texts.AddRange(names.Where(n => !string.IsNullOrWhiteSpace(n)));
+        var node = new Node { Element = e, Number = ++count, Label = lastText, Tap = tap };
+        node.Texts.AddRange(new[] { name, e.AutomationId, e.StyleId }.Where(n => !string.IsNullOrWhiteSpace(n)));
         Nodes.Add(node);
-        Lines.Add(new string(' ', 2 * depth) + $"[{node.Number}] {shown}");
+        Lines.Add(new string(' ', 2 * depth) + $"[{node.Number}] {kind} \"{(string.IsNullOrWhiteSpace(name) ? lastText : name)}\" = {value}");
     }
 
     /// <summary>The action of a tap gesture on the element itself.</summary>
@@ -180,25 +181,33 @@ public sealed class Screen
                 Group(button, depth, null, [], button.IsEnabled ? button.SendClicked : () => { });
                 return;
             case SearchBar bar:
-                Field(bar, depth, $"search \"{bar.Placeholder}\" = \"{bar.Text}\"", null, bar.Placeholder, bar.AutomationId, bar.StyleId);
+                Field(bar, depth, "search", bar.Placeholder, $"\"{bar.Text}\"");
                 return;
             case InputView input when input is Entry or Editor:
-                Field(input, depth, $"{input.GetType().Name} \"{input.Placeholder}\" = \"{input.Text}\"", null, input.Placeholder, input.AutomationId, input.StyleId);
+                Field(input, depth, input is Entry ? "entry" : "editor", input.Placeholder, $"\"{input.Text}\"");
                 return;
             case Switch sw:
-                Field(sw, depth, "switch " + (sw.IsToggled ? "on" : "off"), () => sw.IsToggled = !sw.IsToggled, sw.AutomationId, sw.StyleId);
+                Field(sw, depth, "switch", null, sw.IsToggled ? "on" : "off", () => sw.IsToggled = !sw.IsToggled);
+                return;
+            case RadioButton radio:
+                Field(radio, depth, "radio", radio.Content?.ToString(), radio.IsChecked ? "(o)" : "( )", () => radio.IsChecked = true);
                 return;
             case CheckBox box:
-                Field(box, depth, box.IsChecked ? "[x]" : "[ ]", () => box.IsChecked = !box.IsChecked, box.AutomationId, box.StyleId);
+                Field(box, depth, "checkbox", null, box.IsChecked ? "[x]" : "[ ]", () => box.IsChecked = !box.IsChecked);
                 return;
             case TimePicker time:
-                Field(time, depth, "time " + (time.Time?.ToString(@"hh\:mm") ?? "--:--"), null, time.AutomationId, time.StyleId);
+                Field(time, depth, "time", null, time.Time?.ToString(@"hh\:mm") ?? "--:--");
                 return;
             case DatePicker date:
-                Field(date, depth, "date " + date.Date?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), null, date.AutomationId, date.StyleId);
+                Field(date, depth, "date", null, date.Date?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
                 return;
             case Picker picker:
-                Field(picker, depth, $"picker \"{picker.Title}\" = {picker.SelectedItem}", null, picker.Title, picker.AutomationId, picker.StyleId);
+                Field(picker, depth, "picker", picker.Title, $"{picker.SelectedItem}");
+                return;
+            case MapView map:
+                var lines = map.MapElements.GroupBy(m => m.StrokeColor?.ToArgbHex() ?? "none").Select(g => $"{g.Count()} {g.Key}");
+                Add($"(map at {map.VisibleRegion}; lines: {string.Join(", ", lines)})", depth, collect);
+                foreach (var pin in map.Pins) Group(pin, depth + 1, null, ["pin " + pin.Label, pin.Address], () => pin.SendMarkerClick());
                 return;
             case ActivityIndicator { IsRunning: true }:
                 Add("(loading)", depth, collect);
@@ -217,17 +226,6 @@ public sealed class Screen
                 Group(swipe, depth, swipe.Content, [], null);
                 if (swipeItems.Count > 0) Add("(swipe: " + string.Join(", ", swipeItems.Select(i => i.Text)) + ")", depth + 1, null);
                 return;
-        }
-        if (e.GetType().GetProperty("Pins")?.GetValue(e) is IEnumerable pins)
-        {
-            Add("(map)", depth, collect);
-            foreach (var pin in pins)
-            {
-                var type = pin.GetType();
-                Group((Element)pin, depth + 1, null, ["pin " + type.GetProperty("Label")?.GetValue(pin), type.GetProperty("Address")?.GetValue(pin) as string],
-                    () => type.GetMethod("SendMarkerClick")?.Invoke(pin, null));
-            }
-            return;
         }
         bool bindable = e is Layout && BindableLayout.GetItemsSource(e) != null;
         foreach (var child in Children(e))
