@@ -153,10 +153,11 @@ public class AppShellViewModel : BaseViewModel
                     {
                         var routeName = route.RouteName.Contains("Headbolt") ? "Headbolt Lane via Kirkby" : route.RouteName;
 
-                        // Find the item and update
-                        var fly = FlyoutItems.FirstOrDefault(f => f.Text == routeName) ?? new FlyoutItemModel
+                        // Find the item and replace it: a shown row keeps the values it was bound with
+                        var shown = FlyoutItems.FirstOrDefault(f => f.Text == routeName);
+                        var fly = new FlyoutItemModel
                         {
-                            FlyoutItemType = FlyoutItemTypes.Header
+                            FlyoutItemType = FlyoutItemTypes.ServiceStatus
                         };
                         fly.Text = routeName;
                         fly.Icon = route.StatusId switch
@@ -172,10 +173,13 @@ public class AppShellViewModel : BaseViewModel
                         fly.SubText = route.StatusName;
                         fly.ShowExclamation = route.Incidents.Any();
                         fly.Data = route;
-                        if (fly.FlyoutItemType != FlyoutItemTypes.ServiceStatus)
+                        if (shown == null)
                         {
-                            fly.FlyoutItemType = FlyoutItemTypes.ServiceStatus;
                             FlyoutItems.Add(fly);
+                        }
+                        else
+                        {
+                            FlyoutItems[FlyoutItems.IndexOf(shown)] = fly;
                         }
                     }
                 }
