@@ -98,6 +98,7 @@ namespace WeltaTix.ViewModels
         {
             timeoffset += minutes;
             var statusTask = stationsService.GetStationStatus(Station.CrsCode, timeoffset);
+            var updated = Station.DeparturesUpdated;
             Station.DeparturesUpdated = DateTime.MinValue;
             SetBusyStatus(true);
 
@@ -127,6 +128,8 @@ namespace WeltaTix.ViewModels
             catch (Exception ex)
             {
                 timeoffset -= minutes;
+                // The board still shows the departures it had, so it shows their time again.
+                Station.DeparturesUpdated = updated;
                 SetBusyStatus(false);
                 if (minutes > 0)
                 {
@@ -188,7 +191,8 @@ namespace WeltaTix.ViewModels
         public override async Task LoadData()
         {
             await base.LoadData();
-            if (Station == null)
+            // A station passed in the query is still being looked up; only without one does the last station come back.
+            if (Station == null && paramInstance == Guid.Empty)
             {
                 SetCurrentStation(await stationsService.GetStationByCrs(
                     Preferences.Default.Get("currentStation", "LVC")));
