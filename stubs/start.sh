@@ -11,6 +11,10 @@ export WELTATIX_PERMISSIONS="${WELTATIX_PERMISSIONS:-granted}"
 mkdir -p "$WELTATIX_DATA_DIR"
 log="$WELTATIX_DATA_DIR/railapi.log"
 
+if (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null; then
+  echo "Port $port is in use (another rail API stand-in?); stop it first." >&2
+  exit 1
+fi
 for project in stubs/RailApi stubs/Host; do
   dotnet build "$project" -nologo >"$WELTATIX_DATA_DIR/build.log" 2>&1 || { cat "$WELTATIX_DATA_DIR/build.log" >&2; exit 1; }
 done

@@ -58,6 +58,14 @@ public sealed class Loop : IDispatcherProvider, IDispatcher
 
     public static void Unhandled(object ex) => Console.WriteLine("[unhandled] " + ex);
 
+    /// <summary>Whether the thread pool has work (the app's background tasks: database, JSON, HTTP), not counting the calling thread.</summary>
+    static bool PoolBusy()
+    {
+        ThreadPool.GetMaxThreads(out var max, out _);
+        ThreadPool.GetAvailableThreads(out var available, out _);
+        return ThreadPool.PendingWorkItemCount > 0 || max - available > (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
+    }
+
     /// <summary>Runs the loop for the given time.</summary>
     public void RunFor(TimeSpan time)
     {
@@ -75,7 +83,7 @@ public sealed class Loop : IDispatcherProvider, IDispatcher
         {
             bool ran = RunOnce();
             var now = DateTime.UtcNow;
-            if (ran || Http.Pending > 0) busy = now;
+            if (ran || Http.Pending > 0 || PoolBusy()) busy = now;
             if (now - start >= settle && now - busy >= TimeSpan.FromMilliseconds(150)) return;
             if (!ran) Thread.Sleep(5);
         }

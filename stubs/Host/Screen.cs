@@ -215,6 +215,9 @@ public sealed class Screen
             case Image { Source: StreamImageSource }:
                 Add("(photo)", depth, collect);
                 return;
+            case Image image when SemanticProperties.GetDescription(image) is { Length: > 0 } description:
+                Add($"({(image.Source as FileImageSource)?.File ?? "image"}: {description})", depth, collect);
+                return;
             case Image { Source: UriImageSource { Uri: { } uri } }:
                 Add($"(image {Path.GetFileName(uri.AbsolutePath)})", depth, collect);
                 return;
