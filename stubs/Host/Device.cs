@@ -21,6 +21,7 @@ public static class Device
     public static void Install(string dataDir)
     {
         Directory.CreateDirectory(dataDir);
+        PendingAlert = null;
         var prefs = new PreferencesFile(Path.Combine(dataDir, "preferences.json"));
         Set(typeof(Preferences), prefs);
         Set(typeof(FileSystem), new Files(dataDir));
@@ -215,45 +216,29 @@ public static class Device
 
         public bool IsListeningForeground { get; private set; }
         public bool IsEnabled => Here() != null;
-        public event EventHandler<GeolocationLocationChangedEventArgs> LocationChanged;
-        public event EventHandler<GeolocationListeningFailedEventArgs> ListeningFailed;
+        public event EventHandler<GeolocationLocationChangedEventArgs> LocationChanged { add { } remove { } }
+        public event EventHandler<GeolocationListeningFailedEventArgs> ListeningFailed { add { } remove { } }
         public Task<Location> GetLastKnownLocationAsync() => Task.FromResult(Here());
         public Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken) => Task.FromResult(Here());
-
-        public Task<bool> StartListeningForegroundAsync(GeolocationListeningRequest request)
-        {
-            var here = Here();
-            IsListeningForeground = here != null;
-            if (here != null) LocationChanged?.Invoke(this, new GeolocationLocationChangedEventArgs(here));
-            else ListeningFailed?.Invoke(this, new GeolocationListeningFailedEventArgs(GeolocationError.PositionUnavailable));
-            return Task.FromResult(here != null);
-        }
-
+        public Task<bool> StartListeningForegroundAsync(GeolocationListeningRequest request) => Task.FromResult(IsListeningForeground = IsEnabled);
         public void StopListeningForeground() => IsListeningForeground = false;
     }
 
     sealed class Launchers : IBrowser, IMap
     {
-        public Task<bool> OpenAsync(Uri uri, BrowserLaunchOptions options)
+        static Task<bool> Print(string what)
         {
-            Console.WriteLine("[browser] " + uri);
+            Console.WriteLine(what.TrimEnd());
             return Task.FromResult(true);
         }
 
+        public Task<bool> OpenAsync(Uri uri, BrowserLaunchOptions options) => Print("[browser] " + uri);
         public Task OpenAsync(double latitude, double longitude, MapLaunchOptions options) => TryOpenAsync(latitude, longitude, options);
         public Task OpenAsync(Placemark placemark, MapLaunchOptions options) => TryOpenAsync(placemark, options);
-
-        public Task<bool> TryOpenAsync(double latitude, double longitude, MapLaunchOptions options)
-        {
-            Console.WriteLine(FormattableString.Invariant($"[maps] {latitude},{longitude} {options?.Name} {options?.NavigationMode}").TrimEnd());
-            return Task.FromResult(true);
-        }
-
-        public Task<bool> TryOpenAsync(Placemark placemark, MapLaunchOptions options)
-        {
-            Console.WriteLine($"[maps] {placemark.Thoroughfare} {placemark.Locality} {placemark.PostalCode} {options?.Name}".TrimEnd());
-            return Task.FromResult(true);
-        }
+        public Task<bool> TryOpenAsync(double latitude, double longitude, MapLaunchOptions options) =>
+            Print(FormattableString.Invariant($"[maps] {latitude},{longitude} {options?.Name} {options?.NavigationMode}"));
+        public Task<bool> TryOpenAsync(Placemark placemark, MapLaunchOptions options) =>
+            Print($"[maps] {placemark.Thoroughfare} {placemark.Locality} {placemark.PostalCode} {options?.Name}");
     }
 
     sealed class Photos : IMediaPicker
