@@ -33,7 +33,6 @@ public partial class AppShell : Shell
         Routing.RegisterRoute(nameof(MapPage), typeof(MapPage));
         Routing.RegisterRoute(nameof(DeparturesPage), typeof(DeparturesPage));
         Routing.RegisterRoute(nameof(TrainProgressPage), typeof(TrainProgressPage));
-        Routing.RegisterRoute(nameof(JourneyPlannerPage), typeof(JourneyPlannerPage));
         Routing.RegisterRoute(nameof(JourneyOptionsPage), typeof(JourneyOptionsPage));
         Routing.RegisterRoute(nameof(JourneyOptionsDetailsPage), typeof(JourneyOptionsDetailsPage));
         Routing.RegisterRoute(nameof(ReportAProblemPage), typeof(ReportAProblemPage));
