@@ -155,8 +155,8 @@ public class JourneyPlannerViewModel : BaseViewModel
 
     public JourneyPlannerViewModel(StationsService stationsService, JourneyPlannerService journeyPlannerService)
     {
-        var now = DateTime.Now;
-        outgoingDate = now.AddMinutes(11 - (DateTime.Now.Minute + 1) % 10);
+        var now = DateTime.Today.AddMinutes((int)DateTime.Now.TimeOfDay.TotalMinutes);
+        outgoingDate = now.AddMinutes(11 - (now.Minute + 1) % 10);
         returnDate = DateTime.Now;
         isDeparture = true;
 
