@@ -28,7 +28,7 @@ public partial class TrainProgressPage : ContentPage, IPopupPage
         if (row == null)
             return;
 
-        SemanticProperties.SetDescription(trainIcon, stop.Name);
+        SemanticProperties.SetDescription(trainIcon, $"Current stop: {stop.Name}");
         trainIcon.TranslationX = 25;
         void Place() => trainIcon.TranslationY = row.Y + (row.Height - trainIcon.HeightRequest) / 2;
         row.SizeChanged += (s, e) => Place();

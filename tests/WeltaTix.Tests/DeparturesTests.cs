@@ -107,7 +107,7 @@ public class DeparturesTests : IDisposable
         var page = Screen.CurrentPage();
         var calling = ((TrainProgressViewModel)page.BindingContext).DepartureModel.Calling.ToList();
         var train = page.FindByName<Image>("trainIcon");
-        var current = calling.Single(c => c.Name == SemanticProperties.GetDescription(train));
+        var current = calling.Single(c => screen.Contains($"(Current stop: {c.Name})"));
         Assert.True(train.IsVisible);
         Assert.False(current.IsPassed);
         Assert.All(calling.TakeWhile(c => c != current).OfType<TrainProgressModel>(), c => Assert.True(c.IsPassed));
