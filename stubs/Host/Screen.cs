@@ -212,9 +212,6 @@ public sealed class Screen
             case ActivityIndicator { IsRunning: true }:
                 Add("(loading)", depth, collect);
                 return;
-            case Image image when SemanticProperties.GetDescription(image) is { Length: > 0 } description:
-                Add($"({description})", depth, collect);
-                return;
             case Image { Source: StreamImageSource }:
                 Add("(photo)", depth, collect);
                 return;

@@ -77,12 +77,14 @@ public class DeparturesTests : IDisposable
     [Fact]
     public void WhenTheApiFailsTheBoardKeepsItsTrainsAndAnotherStationSaysSo()
     {
+        ((IWindow)HostApp.Window).FrameChanged(new Rect(0, 0, 412, 915)); // the board slides by the phone's width
         var board = Departures("hamilton", "Hamilton Square");
 
         Environment.SetEnvironmentVariable("RAILAPI_STATUS_FILE", "missing.json");
         var later = HostApp.Do("tap Later");
         Assert.Equal(Times(board), Times(later));
         Assert.DoesNotContain("Updating...", later);
+        Assert.Equal(0, Screen.CurrentPage().FindByName<VisualElement>("departuresList").TranslationX);
         Environment.SetEnvironmentVariable("RAILAPI_STATUS_FILE", null);
         Assert.InRange(Ahead(Times(HostApp.Do("tap Later"))[0]), 60, 75);
 
@@ -107,7 +109,7 @@ public class DeparturesTests : IDisposable
         var page = Screen.CurrentPage();
         var calling = ((TrainProgressViewModel)page.BindingContext).DepartureModel.Calling.ToList();
         var train = page.FindByName<Image>("trainIcon");
-        var current = calling.Single(c => screen.Contains($"(Current stop: {c.Name})"));
+        var current = calling.Single(c => screen.Any(l => l.EndsWith($"Current stop: {c.Name})")));
         Assert.True(train.IsVisible);
         Assert.False(current.IsPassed);
         Assert.All(calling.TakeWhile(c => c != current).OfType<TrainProgressModel>(), c => Assert.True(c.IsPassed));
