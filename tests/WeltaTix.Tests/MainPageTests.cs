@@ -6,10 +6,18 @@ using WeltaTix.Services;
 
 namespace WeltaTix.Tests;
 
-public class MainPageTests
+public class MainPageTests : IDisposable
 {
     const string AtLiverpoolCentral = "53.4048,-2.9794";
     readonly string dataDir = Path.Combine(Path.GetTempPath(), "weltatix-main-" + Guid.NewGuid());
+    readonly string location = Environment.GetEnvironmentVariable("WELTATIX_LOCATION");
+    readonly string permissions = Environment.GetEnvironmentVariable("WELTATIX_PERMISSIONS");
+
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable("WELTATIX_LOCATION", location);
+        Environment.SetEnvironmentVariable("WELTATIX_PERMISSIONS", permissions);
+    }
 
     /// <summary>Saves the destinations as a returning user has them, then starts the app on My Journeys.</summary>
     string StartWith(params DestinationModel[] destinations)
