@@ -58,12 +58,19 @@ public sealed class Loop : IDispatcherProvider, IDispatcher
 
     public static void Unhandled(object ex) => Console.WriteLine("[unhandled] " + ex);
 
-    /// <summary>Whether the thread pool has work (the app's background tasks: database, JSON, HTTP), not counting the calling thread.</summary>
-    static bool PoolBusy()
+    int idleBusy = int.MaxValue;
+    DateTime idleSeen;
+
+    /// <summary>Whether the thread pool has work (the app's background tasks: database, files), beyond the threads that
+    /// stay busy whatever the app does (a test runner's, say): those the lowest count seen in the last two seconds.</summary>
+    bool PoolBusy()
     {
         ThreadPool.GetMaxThreads(out var max, out _);
         ThreadPool.GetAvailableThreads(out var available, out _);
-        return ThreadPool.PendingWorkItemCount > 0 || max - available > (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
+        int busy = max - available;
+        var time = DateTime.UtcNow;
+        if (busy <= idleBusy || time - idleSeen > TimeSpan.FromSeconds(2)) (idleBusy, idleSeen) = (busy, time);
+        return ThreadPool.PendingWorkItemCount > 0 || busy > idleBusy;
     }
 
     /// <summary>Runs the loop for the given time.</summary>
