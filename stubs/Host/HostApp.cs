@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Reflection;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.Animations;
 using Microsoft.Maui.Dispatching;
 
 namespace WeltaTix.Host;
@@ -30,6 +31,7 @@ public static class HostApp
     public static Window Start(string dataDir = null) => OnLoop(() =>
     {
         DispatcherProvider.SetCurrent(Loop.Main);
+        Loop.Main.Reset();
         Device.Install(dataDir ?? DefaultDataDir());
         Http.Watch();
         if (!hooked)
@@ -47,13 +49,14 @@ public static class HostApp
 
         var application = services.GetRequiredService<IApplication>();
         App = (Application)application;
-        App.Handler = new PlatformHandler(new MauiContext(services));
+        var animations = new AnimationManager(new LoopTicker());
+        App.Handler = new PlatformHandler(new MauiContext(new PlatformServices(services, animations)));
         // No handler sets IsPlatformEnabled here; without it a page keeps its alerts to itself.
         App.DescendantAdded += (_, e) => { if (e.Element is Page page) page.IsPlatformEnabled = true; };
         App.PageAppearing += (_, page) => page.IsPlatformEnabled = true;
 
         var scope = services.CreateScope().ServiceProvider;
-        var context = new MauiContext(scope);
+        var context = new MauiContext(new PlatformServices(scope, animations));
         foreach (var service in scope.GetServices<IMauiInitializeScopedService>()) service.Initialize(scope);
         Window = (Window)application.CreateWindow(new ActivationState(context));
         Window.Handler = new PlatformHandler(context);
@@ -102,6 +105,14 @@ public static class HostApp
         public void UpdateValue(string property) { }
         public void Invoke(string command, object args = null) { }
         public void DisconnectHandler() => VirtualView = null;
+    }
+
+    /// <summary>The app's services as the platform hands them to MAUI, with animations ticking on the main loop.</summary>
+    sealed class PlatformServices(IServiceProvider services, IAnimationManager animations) : IKeyedServiceProvider
+    {
+        public object GetService(Type type) => type == typeof(IAnimationManager) ? animations : services.GetService(type);
+        public object GetKeyedService(Type type, object key) => ((IKeyedServiceProvider)services).GetKeyedService(type, key);
+        public object GetRequiredKeyedService(Type type, object key) => ((IKeyedServiceProvider)services).GetRequiredKeyedService(type, key);
     }
 
     /// <summary>Draws the current page as text.</summary>

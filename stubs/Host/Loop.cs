@@ -24,6 +24,13 @@ public sealed class Loop : IDispatcherProvider, IDispatcher
         SynchronizationContext.SetSynchronizationContext(context);
     }
 
+    /// <summary>Drops what an app started earlier in this process left queued or ticking, as a new process would.</summary>
+    internal void Reset()
+    {
+        lock (gate) { queue.Clear(); delayed.Clear(); }
+        lock (Timers) Timers.Clear();
+    }
+
     public IDispatcher GetForCurrentThread() => this;
     public bool IsDispatchRequired => Environment.CurrentManagedThreadId != threadId;
     public bool Dispatch(Action action) { lock (gate) queue.Enqueue(action); return true; }
@@ -126,6 +133,26 @@ sealed class LoopTimer(Loop loop) : IDispatcherTimer
         if (IsRepeating) Due = DateTime.UtcNow + Interval; else Stop();
         Tick?.Invoke(this, EventArgs.Empty);
     }
+}
+
+/// <summary>The animation ticker on the main loop (Android's runs on the UI thread; MAUI's own ticks on a pool thread).</summary>
+sealed class LoopTicker : Microsoft.Maui.Animations.Ticker
+{
+    IDispatcherTimer timer;
+    public override bool IsRunning => timer?.IsRunning == true;
+
+    public override void Start()
+    {
+        if (timer == null)
+        {
+            timer = Loop.Main.CreateTimer();
+            timer.Interval = TimeSpan.FromMilliseconds(1000.0 / MaxFps);
+            timer.Tick += (_, _) => Fire?.Invoke();
+        }
+        timer.Start();
+    }
+
+    public override void Stop() => timer?.Stop();
 }
 
 /// <summary>Posts await continuations (and async void exceptions) back to the main loop.</summary>
