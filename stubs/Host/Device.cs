@@ -161,6 +161,7 @@ public static class Device
         public Task<bool> AppPackageFileExistsAsync(string filename) => Task.FromResult(File.Exists(Package(filename)));
     }
 
+    /// <summary>Version 1.0 (build 1), the only one ever installed; the first launch is the one before Track() is first called.</summary>
     sealed class Versions(IPreferences prefs) : IVersionTracking
     {
         const string Key = "VersionTracking.Versions";

@@ -227,22 +227,10 @@ public static class HostApp
 
     static void Enter(Element e, string value)
     {
-        switch (e)
-        {
-            case SearchBar bar:
-                bar.Text = value;
-                bar.OnSearchButtonPressed();
-                break;
-            case InputView input:
-                input.Text = value;
-                break;
-            case TimePicker time:
-                time.Time = TimeSpan.ParseExact(value, @"h\:mm", CultureInfo.InvariantCulture);
-                break;
-            case DatePicker date:
-                date.Date = DateTime.ParseExact(value, "yyyy-MM-dd", CultureInfo.InvariantCulture);
-                break;
-        }
+        if (e is InputView input) input.Text = value;
+        if (e is SearchBar bar) bar.OnSearchButtonPressed();
+        if (e is TimePicker time) time.Time = TimeSpan.ParseExact(value, @"h\:mm", CultureInfo.InvariantCulture);
+        if (e is DatePicker date) date.Date = DateTime.ParseExact(value, "yyyy-MM-dd", CultureInfo.InvariantCulture);
     }
 
     /// <summary>Finds the node by number (on the screen as last drawn) or by text (on the screen as it is now) and acts on it.</summary>

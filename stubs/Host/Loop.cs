@@ -159,13 +159,6 @@ sealed class LoopTicker : Microsoft.Maui.Animations.Ticker
 sealed class LoopContext(Loop loop) : SynchronizationContext
 {
     public override void Post(SendOrPostCallback d, object state) => loop.Dispatch(() => d(state));
-    public override void Send(SendOrPostCallback d, object state)
-    {
-        if (!loop.IsDispatchRequired) { d(state); return; }
-        using var done = new ManualResetEventSlim();
-        loop.Dispatch(() => { try { d(state); } finally { done.Set(); } });
-        done.Wait();
-    }
     public override SynchronizationContext CreateCopy() => this;
 }
 

@@ -53,31 +53,21 @@ public sealed class Screen
         else
         {
             var page = screen.Page = CurrentPage();
-            screen.Lines.Add($"== {Title(page)} ==");
+            screen.Lines.Add(null);
+            var titleTexts = new List<string>();
             if (page != null)
             {
-                // the title bar: the title view's buttons (its texts are the title) and the toolbar items
-                if ((Shell.GetTitleView(page) ?? NavigationPage.GetTitleView(page)) is { } titleView) screen.Walk(titleView, 1, new List<string>());
+                // the title bar: the title view (its texts are the title, its buttons can be tapped) and the toolbar items
+                if ((Shell.GetTitleView(page) ?? NavigationPage.GetTitleView(page)) is { } titleView) screen.Walk(titleView, 1, titleTexts);
                 foreach (var item in page.ToolbarItems)
                     screen.Group(item, 1, null, ["(toolbar) " + item.Text], ((IMenuItemController)item).Activate);
                 screen.Walk(page, 1, null);
             }
+            var title = !string.IsNullOrEmpty(page?.Title) ? page.Title : titleTexts.Count > 0 ? string.Join(" ", titleTexts) : Shell.Current?.Title;
+            screen.Lines[0] = $"== {title} ==";
         }
         if (Device.PendingAlert is { } alert) screen.Lines.Add("[alert] " + Device.AlertText(alert) + "  (answer yes|no)");
         return screen;
-    }
-
-    static string Title(Page page)
-    {
-        if (!string.IsNullOrEmpty(page?.Title)) return page.Title;
-        var titleView = page == null ? null : Shell.GetTitleView(page) ?? NavigationPage.GetTitleView(page);
-        if (titleView != null)
-        {
-            var s = new Screen();
-            s.Walk(titleView, 0, null);
-            if (s.Lines.Count > 0) return string.Join(" ", s.Lines.Select(l => l.Trim()));
-        }
-        return Shell.Current?.Title ?? "";
     }
 
     void Add(string text, int depth, List<string> collect)
@@ -286,10 +276,7 @@ public sealed class Screen
 
     static void Select(SelectableItemsView view, object item)
     {
-        if (view.SelectionMode == SelectionMode.Multiple)
-        {
-            if (!view.SelectedItems.Remove(item)) view.SelectedItems.Add(item);
-        }
-        else view.SelectedItem = item;
+        if (view.SelectionMode == SelectionMode.Single) view.SelectedItem = item;
+        else if (!view.SelectedItems.Remove(item)) view.SelectedItems.Add(item);
     }
 }
