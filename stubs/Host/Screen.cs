@@ -26,6 +26,7 @@ public sealed class Screen
     public Page Page { get; private set; }
     string lastText;
     int count;
+    readonly HashSet<Element> highlighted = new();
     static readonly ConditionalWeakTable<ItemsView, Dictionary<(object, DataTemplate), View>> itemViews = new();
 
     public override string ToString() => string.Join(Environment.NewLine, Lines);
@@ -97,6 +98,7 @@ public sealed class Screen
         }
         if (node.Texts.Count == 0) node.Texts.Add(Describe(e));
         if (e is VisualElement { IsEnabled: false }) node.Texts.Add("(disabled)");
+        if (highlighted.Contains(e)) node.Texts.Add("(highlighted)");
         Lines[line] = new string(' ', 2 * depth) + (node.Number > 0 ? $"[{node.Number}] " : "- ") + node.Text;
         lastText = node.Text;
         return node;
@@ -120,6 +122,8 @@ public sealed class Screen
         var send = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic);
         return () => send.Invoke(tap, [view, null]);
     }
+
+    static Color Colour(VisualElement e) => (e.Background as SolidColorBrush)?.Color ?? e.BackgroundColor;
 
     /// <summary>Visible, with every parent visible.</summary>
     static bool Shown(Element e) => e == null || (e is not VisualElement { IsVisible: false } && Shown(e.Parent));
@@ -221,6 +225,10 @@ public sealed class Screen
                 return;
         }
         bool bindable = e is Layout && BindableLayout.GetItemsSource(e) != null;
+        // touchable siblings told apart only by their colour (chips such as weekdays): the coloured ones are highlighted
+        var chips = Children(e).OfType<VisualElement>().Where(c => c is not (Button or ImageButton) && TapAction(c) != null
+            && ((IVisualTreeElement)c).GetVisualTreeDescendants().OfType<Label>().All(l => l.Text?.Length is null or < 12)).ToList();
+        if (chips.Count > 2 && chips.Select(Colour).Distinct().Count() > 1) highlighted.UnionWith(chips.Where(c => Colour(c) is { Alpha: > 0 }));
         foreach (var child in Children(e))
         {
             if (bindable && collect == null && child is VisualElement { IsVisible: true }) Group(child, depth, child, [], null);
