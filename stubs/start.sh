@@ -1,4 +1,3 @@
-#!/usr/bin/env bash
 # Stands in for Android and the rail operator's server: starts the rail API stand-in, then the app in the console host (stdin = touches).
 set -euo pipefail
 cd "$(dirname "$0")/.."
