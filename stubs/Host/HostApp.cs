@@ -60,6 +60,7 @@ public static class HostApp
         foreach (var service in scope.GetServices<IMauiInitializeScopedService>()) service.Initialize(scope);
         Window = (Window)application.CreateWindow(new ActivationState(context));
         Window.Handler = new PlatformHandler(context);
+        ((IWindow)Window).FrameChanged(new Rect(0, 0, 411, 891)); // a phone's screen in device-independent units
         ((IWindow)Window).Created();
         ((IWindow)Window).Activated();
         if (Window.Page is Shell shell)
