@@ -12,6 +12,15 @@ public partial class DeparturesPage : ContentPage
 
         AppShell.StoreCurrentRoute();
 
+        SlideOnEarlierAndLater(viewModel, departuresList);
+    }
+
+    /// <summary>
+    /// Slides the departures list out and back in from the side that fits Earlier or Later, for
+    /// every page that shows a station's departures.
+    /// </summary>
+    internal static void SlideOnEarlierAndLater(DeparturesViewModel viewModel, View departuresList)
+    {
         viewModel.OnBeforeLoadingLater = async () =>
         {
             // Slide fully off the left edge, one window width, before the later trains load.

@@ -41,21 +41,7 @@ public partial class MapPage : ContentPage
                 MoveSheet();
         };
 
-        viewModel.OnBeforeLoadingLater = async () => await departuresList.TranslateTo(-App.Window.Width, 0, 250);
-
-        viewModel.OnBeforeLoadingEarlier = async () => await departuresList.TranslateTo(App.Window.Width, 0, 250);
-
-        viewModel.OnFinishedLoadingLater = async () =>
-        {
-            departuresList.TranslationX = App.Window.Width;
-            await departuresList.TranslateTo(0, 0, 500);
-        };
-
-        viewModel.OnFinishedLoadingEarlier = async () =>
-        {
-            departuresList.TranslationX = -App.Window.Width;
-            await departuresList.TranslateTo(0, 0, 500);
-        };
+        DeparturesPage.SlideOnEarlierAndLater(viewModel, departuresList);
     }
 
     protected override async void OnAppearing()
