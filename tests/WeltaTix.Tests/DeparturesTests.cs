@@ -16,8 +16,7 @@ public class DeparturesTests : IDisposable
     {
         RailApiStandIn.Start();
         Environment.SetEnvironmentVariable("WELTATIX_LOCATION", "53.4048,-2.9794"); // at Liverpool Central
-        HostApp.Start(Path.Combine(Path.GetTempPath(), "weltatix-departures-" + Guid.NewGuid()));
-        if (HostApp.Render().StartsWith("== Bramevik ==")) HostApp.Do("tap Skip");
+        TestApp.StartPastIntro(Path.Combine(Path.GetTempPath(), "weltatix-departures-" + Guid.NewGuid()));
     }
 
     public void Dispose()

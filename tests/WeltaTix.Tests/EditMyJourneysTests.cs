@@ -12,8 +12,7 @@ public class EditMyJourneysTests
 
     string Open()
     {
-        HostApp.Start(dataDir);
-        if (HostApp.Render().StartsWith("== Bramevik ==")) HostApp.Do("tap Skip");
+        TestApp.StartPastIntro(dataDir);
         return HostApp.Do("go EditMyJourneysPage");
     }
 

@@ -14,8 +14,7 @@ public class HelpAndSupportTests : IDisposable
     public HelpAndSupportTests()
     {
         server = RailApiStandIn.Start();
-        HostApp.Start(dataDir);
-        if (HostApp.Render().StartsWith("== Bramevik ==")) HostApp.Do("tap Skip");
+        TestApp.StartPastIntro(dataDir);
     }
 
     public void Dispose() => Environment.SetEnvironmentVariable("WELTATIX_PHOTO", photo);

@@ -11,8 +11,7 @@ public class JourneyPlannerTests : IDisposable
     public JourneyPlannerTests()
     {
         RailApiStandIn.Start();
-        HostApp.Start(Path.Combine(Path.GetTempPath(), "weltatix-planner-" + Guid.NewGuid()));
-        if (HostApp.Render().StartsWith("== Bramevik ==")) HostApp.Do("tap Skip");
+        TestApp.StartPastIntro(Path.Combine(Path.GetTempPath(), "weltatix-planner-" + Guid.NewGuid()));
         HostApp.Do("go //JourneyPlannerPage");
     }
 

@@ -29,9 +29,7 @@ public class MainPageTests : IDisposable
         var saved = new MyJourneysService(null);
         foreach (var destination in destinations) saved.Save(destination).Wait();
 
-        HostApp.Start(dataDir);
-        var screen = HostApp.Render();
-        return screen.StartsWith("== Bramevik ==") ? HostApp.Do("tap Skip") : screen;
+        return TestApp.StartPastIntro(dataDir);
     }
 
     /// <summary>The lines drawn under a destination's heading, up to the next item.</summary>

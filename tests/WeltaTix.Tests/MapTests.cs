@@ -15,8 +15,7 @@ public class MapTests : IDisposable
     static string OpenMap(string statusFile)
     {
         Environment.SetEnvironmentVariable("RAILAPI_STATUS_FILE", statusFile);
-        HostApp.Start(Path.Combine(Path.GetTempPath(), "weltatix-map-" + Guid.NewGuid()));
-        if (HostApp.Render().StartsWith("== Bramevik ==")) HostApp.Do("tap Skip");
+        TestApp.StartPastIntro(Path.Combine(Path.GetTempPath(), "weltatix-map-" + Guid.NewGuid()));
         return HostApp.Do("go //MapPage");
     }
 

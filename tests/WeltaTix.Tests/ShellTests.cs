@@ -14,13 +14,6 @@ public class ShellTests : IDisposable
 
     public void Dispose() => Environment.SetEnvironmentVariable("RAILAPI_STATUS_FILE", statusFile);
 
-    static string Start(string dataDir)
-    {
-        HostApp.Start(dataDir);
-        var screen = HostApp.Render();
-        return screen.StartsWith("== Bramevik ==") ? HostApp.Do("tap Skip") : screen;
-    }
-
     static string Line(string screen, string text) =>
         screen.Split(Environment.NewLine).Select(l => l.Trim()).Single(l => l.Contains(text));
 
@@ -28,7 +21,7 @@ public class ShellTests : IDisposable
     public void MenuRowsOpenTheirPagesAndCloseTheFlyoutAndTheLastStoredPageShowsOnTheNextStart()
     {
         RailApiStandIn.Start();
-        Start(dataDir);
+        TestApp.StartPastIntro(dataDir);
 
         foreach (var (row, title) in new[] { ("Live Departures", "Stations"), ("Station Map", "Liverpool Central"),
             ("Journey Planner", "Journey Planner"), ("My Journeys", "My Journeys"), ("Help & Support", "Help & Support") })
@@ -38,14 +31,14 @@ public class ShellTests : IDisposable
             Assert.False(Shell.Current.FlyoutIsPresented);
         }
 
-        Assert.StartsWith("== Help & Support ==", Start(dataDir));
+        Assert.StartsWith("== Help & Support ==", TestApp.StartPastIntro(dataDir));
     }
 
     [Fact]
     public void ARouteRowShowsTheNewStatusInItsPlaceOnTheNextOpeningAfterTheBoardChanges()
     {
         RailApiStandIn.Start();
-        Start(dataDir);
+        TestApp.StartPastIntro(dataDir);
         var menu = HostApp.Do("flyout");
         Assert.Equal("[8] Ormskirk - Liverpool Central · Good Service", Line(menu, "Ormskirk"));
         Assert.Equal("[9] Headbolt Lane via Kirkby · Good Service", Line(menu, "Headbolt"));
@@ -68,7 +61,7 @@ public class ShellTests : IDisposable
         server.SetValue(null, null);
         try
         {
-            Start(dataDir);
+            TestApp.StartPastIntro(dataDir);
             var menu = HostApp.Do("flyout").Split(Environment.NewLine).Select(l => l.Trim()).ToList();
             Assert.Equal(["== menu ==", "[1] My Journeys", "[2] Live Departures", "[3] Station Map", "[4] Journey Planner", "[5] Help & Support"], menu);
             Assert.StartsWith("== Stations ==", HostApp.Do("tap Live Departures"));
@@ -83,7 +76,7 @@ public class ShellTests : IDisposable
     public void ARouteWithIncidentsOpensItsFirstIncidentUntilClosedAndARouteWithoutOpensNothing()
     {
         RailApiStandIn.Start();
-        Start(dataDir);
+        TestApp.StartPastIntro(dataDir);
         HostApp.Do("flyout");
         var alert = HostApp.Do("tap West Kirby - Liverpool");
         Assert.StartsWith("== Alert ==", alert);

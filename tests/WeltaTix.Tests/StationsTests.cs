@@ -11,8 +11,7 @@ public class StationsTests : IDisposable
     {
         RailApiStandIn.Start();
         Environment.SetEnvironmentVariable("WELTATIX_LOCATION", "53.4048,-2.9794"); // at Liverpool Central
-        HostApp.Start(Path.Combine(Path.GetTempPath(), "weltatix-stations-" + Guid.NewGuid()));
-        if (HostApp.Render().StartsWith("== Bramevik ==")) HostApp.Do("tap Skip");
+        TestApp.StartPastIntro(Path.Combine(Path.GetTempPath(), "weltatix-stations-" + Guid.NewGuid()));
     }
 
     public void Dispose() => Environment.SetEnvironmentVariable("WELTATIX_LOCATION", location);
