@@ -137,7 +137,7 @@ namespace WeltaTix.Models
 									Name = "TRAIN"
 								};
 						}
-						catch (ArgumentNullException) 
+						catch (Exception e) when (e is ArgumentNullException or InvalidOperationException)
 						{ 
 							//Something has gone wrong
 							Microsoft.AppCenter.Crashes.Crashes.TrackError(new ApplicationException($"Error determining line colour for Origin:{OriginCRS} to Destination:{DestinationCRS} with Heading:{HeadingStation?.CrsCode}"));

@@ -113,7 +113,7 @@ namespace WeltaTix.Services
 
         public void PopulateFareSavings(JourneyOptionModel journeyOption)
         {
-            double singleFare = journeyOption.Fares.Where(f => f.Description.Contains("return", StringComparison.InvariantCultureIgnoreCase)).Min(f => f.Amount);
+            double? singleFare = journeyOption.Fares.Where(f => f.Description.Contains("return", StringComparison.InvariantCultureIgnoreCase)).Min(f => (double?)f.Amount);
 
             foreach (FareModel fare in journeyOption.Fares)
             {
@@ -139,7 +139,7 @@ namespace WeltaTix.Services
 
             void PopulateSummary(FareModel fare, int numberOfReturns)
             {
-                if (numberOfReturns > 0)
+                if (numberOfReturns > 0 && singleFare.HasValue)
                 {
                     fare.SaveSummary = new FormattedString()
                     {

@@ -2,7 +2,9 @@
 using System.Globalization;
 using System.Text.RegularExpressions;
 using WeltaTix.Host;
+using WeltaTix.Models;
 using WeltaTix.Services;
+using WeltaTix.ViewModels;
 
 namespace WeltaTix.Tests;
 
@@ -128,6 +130,21 @@ public class JourneyPlannerTests : IDisposable
         Assert.Equal([5, 21, 65, 260], seasons.Select(s => int.Parse(s.Groups[4].Value)));
         Assert.All(seasons, s => Assert.Equal(Math.Round(dayReturn * int.Parse(s.Groups[4].Value) - Money(s.Groups[2].Value), 2), Money(s.Groups[3].Value)));
         Assert.DoesNotMatch(@"Anytime Day \w+ · £[\d.]+ · Save", details);
+    }
+
+    [Fact]
+    public async Task DetailsOfALegWhoseStationsShareNoLineAndOfFaresWithoutAReturnShowNoLineColourAndNoSavings()
+    {
+        var stations = HostApp.MauiApp.Services.GetRequiredService<StationsService>();
+        var leg = new JourneyLegModel { Origin = await stations.GetStationByCrs("LIV"), Destination = await stations.GetStationByCrs("LPY"), HeadingStation = await stations.GetStationByCrs("RUN") };
+        var fares = new List<FareModel> { new() { Description = "Anytime Day Single", Amount = 4.9 }, new() { Description = "Bramevik Weekly", Amount = 28.4 } };
+        HostApp.MauiApp.Services.GetRequiredService<JourneyOptionsDetailsViewModel>().ApplyQueryAttributes(new Dictionary<string, object>
+        {
+            { "JourneyOption", new JourneyOptionModel { Legs = [leg], Fares = fares } }, { "From", leg.Origin }, { "To", leg.Destination }
+        });
+
+        Assert.Equal("TRAIN", leg.Line.Name);
+        Assert.All(fares, f => Assert.Empty(f.SaveSummary.Spans));
     }
 
     [Fact]
