@@ -4,7 +4,7 @@ namespace WeltaTix.Models
 {
     /// <summary>
     /// One calling point on a route. IsPassed depends on the clock rather than a setter, so a
-    /// per-instance timer raises it every second.
+    /// per-instance timer raises it every second until the stop is passed.
     /// </summary>
     public class TrainProgressModel : ObservableObject, ITrainProgressModel
     {
@@ -22,6 +22,9 @@ namespace WeltaTix.Models
         private void Timer_Tick(object sender, EventArgs e)
         {
             OnPropertyChanged(nameof(IsPassed));
+            // A passed stop stays passed, so its timer stops and lets the model go.
+            if (StopTime != default && IsPassed)
+                timer.Stop();
         }
 
         public string ActualArrival { get; set; }

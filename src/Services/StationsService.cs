@@ -21,7 +21,7 @@ public class StationsService
             databasePath = StorageConstants.DatabasePath;
 
             var stationDataTask = FileSystem.OpenAppPackageFileAsync(StorageConstants.DatabaseFilename ?? "");
-            var stationData = stationDataTask.Result;
+            using var stationData = stationDataTask.Result;
             using (var memoryStream = new MemoryStream())
             {
                 stationData.CopyTo(memoryStream);
@@ -100,7 +100,7 @@ public class StationsService
             dep.Name = destinationStation.Name;
 
             var lineCodes = station.Lines.Intersect(destinationStation.Lines).Intersect(originStation.Lines);
-            dep.Line = lineCodes.SingleOrDefault().ToString();
+            dep.Line = lineCodes.FirstOrDefault().ToString();
 
             // Anything that is not dead on time must be delayed
             if (dep.ActualDeparture != "On time")

@@ -1,7 +1,9 @@
 // Jobs 8-9: live departures and train progress, through the app as the console host starts it, against the rail API stand-in.
+using System.Reflection;
 using System.Text.RegularExpressions;
 using WeltaTix.Host;
 using WeltaTix.Models;
+using WeltaTix.Models.Data;
 using WeltaTix.Services;
 using WeltaTix.ViewModels;
 using WeltaTix.Views.Templates.TrainProgress;
@@ -112,9 +114,22 @@ public class DeparturesTests : IDisposable
         Assert.True(train.IsVisible);
         Assert.False(current.IsPassed);
         Assert.All(calling.TakeWhile(c => c != current).OfType<TrainProgressModel>(), c => Assert.True(c.IsPassed));
+        HostApp.Wait(1.5);
+        var timer = typeof(TrainProgressModel).GetField("timer", BindingFlags.NonPublic | BindingFlags.Instance);
+        Assert.All(calling.TakeWhile(c => c != current).OfType<TrainProgressModel>(), c => Assert.False(((IDispatcherTimer)timer.GetValue(c)).IsRunning));
         var rows = page.FindByName<VerticalStackLayout>("progressStack").Children.OfType<View>().ToList();
         Assert.IsType<TrainProgressBridgeTemplate>(rows.Single(r => r.BindingContext is TunnelModel));
         Assert.All(rows.Where(r => r.BindingContext is TrainProgressModel), r => Assert.IsType<TrainProgressWithDescriptionTemplate>(r));
+    }
+
+    [Fact]
+    public async Task ATrainWhoseStationsShareTwoLinesIsShownOnTheFirst()
+    {
+        var stations = HostApp.MauiApp.Services.GetRequiredService<StationsService>();
+        var parkway = await stations.GetStationByCrs("LPY");
+        var departure = new DepartureModel { OriginCRS = "HBL", DestinationCRS = "HNX", ActualDeparture = "On time" };
+        await stations.PopulateDepartures(parkway, new StationStatus { Departures = [departure], Updated = DateTime.Now });
+        Assert.Equal("NORTHERN", departure.LineModel.Name);
     }
 
     [Fact]
