@@ -66,7 +66,8 @@ public partial class TrainProgressPage : ContentPage, IPopupPage
         }
 
         UpdateOrientation();
-        UpdateLocation(((Border)line.Platforms.OrderBy(p => p.Stop).ElementAt(currentStop - 1)).Parent.Parent as Border);
+        if (currentStop - 1 >= 0)
+            UpdateLocation(((Border)line.Platforms.OrderBy(p => p.Stop).ElementAt(currentStop - 1)).Parent.Parent as Border);
         UpdateTrainNumber(((Label)((Border)contentLine.Parent).Child));
 
         if (currentStop - 1 >= 0 && currentStop - 1 < line.Platforms.Count() && trainDidChange)
@@ -76,7 +77,8 @@ public partial class TrainProgressPage : ContentPage, IPopupPage
         }
 
         UpdateTrainModification();
-        UpdateCarCount(((Border)line.Platforms.OrderBy(p => p.Stop).ElementAt(currentStop - 1)).Parent.Parent as Border);
+        if (currentStop - 1 >= 0)
+            UpdateCarCount(((Border)line.Platforms.OrderBy(p => p.Stop).ElementAt(currentStop - 1)).Parent.Parent as Border);
 
         foreach (var view in contentLine.Children.OfType<ContentView>().Select(c => new { element = (View)c, stop = c.BindingContext as ITrainProgressModel }))
         {
