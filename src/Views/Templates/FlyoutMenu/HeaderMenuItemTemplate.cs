@@ -3,6 +3,6 @@ namespace WeltaTix.Views.Templates.FlyoutMenu;
 /// <summary>
 /// The flyout row view used for HeaderMenuItem entries, chosen by FlyoutOutTemplateSelector.
 /// </summary>
-public class HeaderMenuItemTemplate : ContentView
+public partial class HeaderMenuItemTemplate : ContentView
 {
 }

@@ -3,6 +3,6 @@ namespace WeltaTix.Views.Templates.FlyoutMenu;
 /// <summary>
 /// The flyout row view used for MenuItem entries, chosen by FlyoutOutTemplateSelector.
 /// </summary>
-public class MainMenuItemTemplate : ContentView
+public partial class MainMenuItemTemplate : ContentView
 {
 }

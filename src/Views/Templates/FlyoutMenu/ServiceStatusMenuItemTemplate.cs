@@ -3,6 +3,6 @@ namespace WeltaTix.Views.Templates.FlyoutMenu;
 /// <summary>
 /// The flyout row view used for ServiceStatusMenuItem entries, chosen by FlyoutOutTemplateSelector.
 /// </summary>
-public class ServiceStatusMenuItemTemplate : ContentView
+public partial class ServiceStatusMenuItemTemplate : ContentView
 {
 }
