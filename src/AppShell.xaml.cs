@@ -56,6 +56,7 @@ public partial class AppShell : Shell
         base.OnAppearing();
         var vm = BindingContext as BaseViewModel;
         vm.LoadData();
+        App.Window.Resumed -= Window_Resumed;
         App.Window.Resumed += Window_Resumed;
 
         // An empty value means nothing was stored yet, so the shell stays on its first item,
