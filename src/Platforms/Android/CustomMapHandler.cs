@@ -33,7 +33,11 @@ public class CustomMapHandler : MapHandler
     {
         if (handler is CustomMapHandler customMapHandler)
         {
+            // Takes the old markers off the map, so the current pins are all added again.
+            customMapHandler.Markers.ForEach(marker => marker.Remove());
             customMapHandler.Markers.Clear();
+            foreach (var pin in map.Pins)
+                pin.MarkerId = null;
 
             customMapHandler.AddPins(map.Pins);
         }
