@@ -113,10 +113,11 @@ public class DeparturesTests : IDisposable
         var current = calling.Single(c => screen.Any(l => l.EndsWith($"Current stop: {c.Name})")));
         Assert.True(train.IsVisible);
         Assert.False(current.IsPassed);
-        Assert.All(calling.TakeWhile(c => c != current).OfType<TrainProgressModel>(), c => Assert.True(c.IsPassed));
+        var passed = calling.TakeWhile(c => c != current).OfType<TrainProgressModel>().ToList();
+        Assert.All(passed, c => Assert.True(c.IsPassed));
         HostApp.Wait(1.5);
         var timer = typeof(TrainProgressModel).GetField("timer", BindingFlags.NonPublic | BindingFlags.Instance);
-        Assert.All(calling.TakeWhile(c => c != current).OfType<TrainProgressModel>(), c => Assert.False(((IDispatcherTimer)timer.GetValue(c)).IsRunning));
+        Assert.All(passed, c => Assert.False(((IDispatcherTimer)timer.GetValue(c)).IsRunning));
         var rows = page.FindByName<VerticalStackLayout>("progressStack").Children.OfType<View>().ToList();
         Assert.IsType<TrainProgressBridgeTemplate>(rows.Single(r => r.BindingContext is TunnelModel));
         Assert.All(rows.Where(r => r.BindingContext is TrainProgressModel), r => Assert.IsType<TrainProgressWithDescriptionTemplate>(r));
