@@ -16,7 +16,7 @@ namespace WeltaTix.Views;
 public partial class EditMyJourneysPage : ContentPage
 {
     // An alert card of the alerts list.
-    private class cv { public EditMyJourneysPage root; public object[] parentValues; public object LoadDataTemplate() => root.CreateJourneyItemView(); }
+    private class AlertItemTemplateLoader { public EditMyJourneysPage root; public object LoadDataTemplate() => root.CreateJourneyItemView(); }
 
     private View CreateJourneyItemView()
     {

@@ -114,6 +114,6 @@ namespace WeltaTix.Views
         }
 
         // A row of the destinations list.
-        private class ct { public EditMyJourneysPage root; public object[] parentValues; public object LoadDataTemplate() => root.CreateJourneyItemTemplate().CreateContent(); }
+        private class JourneyItemTemplateLoader { public EditMyJourneysPage root; public object LoadDataTemplate() => root.CreateJourneyItemTemplate().CreateContent(); }
     }
 }

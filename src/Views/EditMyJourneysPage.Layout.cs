@@ -62,18 +62,16 @@ public partial class EditMyJourneysPage : ContentPage
 		journeysLayout.SetBinding(BindableLayout.ItemsSourceProperty, "MyJourneys");
 
 		var journeyTemplate = new DataTemplate();
-		journeyTemplate.LoadTemplate = new ct
+		journeyTemplate.LoadTemplate = new JourneyItemTemplateLoader
 		{
-			root = this,
-			parentValues = new object[] { journeyTemplate, journeysLayout, journeysBorder, content, scrollView, this }
+			root = this
 		}.LoadDataTemplate;
 		BindableLayout.SetItemTemplate(journeysLayout, journeyTemplate);
 
 		var emptyJourneysTemplate = new DataTemplate();
-		emptyJourneysTemplate.LoadTemplate = new cu
+		emptyJourneysTemplate.LoadTemplate = new EmptyJourneysTemplateLoader
 		{
-			root = this,
-			parentValues = new object[] { emptyJourneysTemplate, journeysLayout, journeysBorder, content, scrollView, this }
+			root = this
 		}.LoadDataTemplate;
 		BindableLayout.SetEmptyViewTemplate(journeysLayout, emptyJourneysTemplate);
 
@@ -171,10 +169,9 @@ public partial class EditMyJourneysPage : ContentPage
 		var alertsLayout = new VerticalStackLayout();
 		alertsLayout.SetBinding(BindableLayout.ItemsSourceProperty, "Alerts");
 		var alertTemplate = new DataTemplate();
-		alertTemplate.LoadTemplate = new cv
+		alertTemplate.LoadTemplate = new AlertItemTemplateLoader
 		{
-			root = this,
-			parentValues = new object[] { alertTemplate, alertsLayout, content, scrollView, this }
+			root = this
 		}.LoadDataTemplate;
 		BindableLayout.SetItemTemplate(alertsLayout, alertTemplate);
 		content.Children.Add(alertsLayout);
@@ -186,5 +183,5 @@ public partial class EditMyJourneysPage : ContentPage
 	private static T Resource<T>(string key) => (T)Application.Current!.Resources[key];
 
 	// The empty view of the destinations list.
-	private class cu { public EditMyJourneysPage root; public object[] parentValues; public object LoadDataTemplate() => new Label { Text = "Add your regular destinations to see immediate journey times from the nearest station.", Margin = new Thickness(20, 0) }; }
+	private class EmptyJourneysTemplateLoader { public EditMyJourneysPage root; public object LoadDataTemplate() => new Label { Text = "Add your regular destinations to see immediate journey times from the nearest station.", Margin = new Thickness(20, 0) }; }
 }
