@@ -54,7 +54,7 @@ namespace WeltaTix.Models
 			{
 				if (!DepartStatusOk)
 				{
-					return ColorConstants.ToColor("#b30000");
+					return ColorConstants.ToColor(ColorConstants.WarningTextColor);
 				}
 
 				return Colors.Gray;
@@ -81,7 +81,7 @@ namespace WeltaTix.Models
 			{
 				if (!ArrivalStatusOk)
 				{
-					return ColorConstants.ToColor("#b30000");
+					return ColorConstants.ToColor(ColorConstants.WarningTextColor);
 				}
 
 				return Colors.Gray;

@@ -14,9 +14,9 @@ namespace WeltaTix.Models
         {
             var list = new List<LineModel>()
             {
-                chars.Contains("N") ? new LineModel { Name = "NORTHERN", Color = "#0072bc".ToColor() } : null,
-                chars.Contains("W") ? new LineModel { Name = "WIRRAL", Color = "#28A74C".ToColor() } : null,
-                chars.Contains("C") ? new LineModel { Name = "CITY", Color = "#a62829".ToColor() } : null
+                chars.Contains("N") ? new LineModel { Name = "NORTHERN", Color = ColorConstants.LineColor.NORTHERN.ToColor() } : null,
+                chars.Contains("W") ? new LineModel { Name = "WIRRAL", Color = ColorConstants.LineColor.WIRRAL.ToColor() } : null,
+                chars.Contains("C") ? new LineModel { Name = "CITY", Color = ColorConstants.LineColor.CITY.ToColor() } : null
             };
 
             return list.Where(l => l != null).ToList();

@@ -39,9 +39,9 @@ public class RainbowBoardService
                 {
                     try
                     {
-                        var r = await remoteAPIService.GetRainbowBoard();
+                        var rainbowBoard = await remoteAPIService.GetRainbowBoard();
                         e.SetSlidingExpiration(TimeSpan.FromMinutes(2));
-                        return r.Routes;
+                        return rainbowBoard.Routes;
                     }
                     catch (Exception ex) when (ex is HttpRequestException or WebException)
                     {
@@ -61,8 +61,8 @@ public class RainbowBoardService
         .Select(g => new LineModelWithStatus
         {
             Name = g.Key == "W" ? "WIRRAL" : "NORTHERN",
-            Color = g.Key == "W" ? ColorConstants.ToColor("#28A74C")
-            : ColorConstants.ToColor("#0072bc"),
+            Color = g.Key == "W" ? ColorConstants.ToColor(ColorConstants.LineColor.WIRRAL)
+            : ColorConstants.ToColor(ColorConstants.LineColor.NORTHERN),
             Routes = g.ToList()
         })
         .ToList();
@@ -126,9 +126,9 @@ public class RainbowBoardService
                 {
                     try
                     {
-                        var r = await remoteAPIService.GetBanners();
+                        var banners = await remoteAPIService.GetBanners();
                         e.SetSlidingExpiration(TimeSpan.FromMinutes(10));
-                        return r;
+                        return banners;
                     }
                     catch (Exception ex) when (ex is HttpRequestException or WebException)
                     {

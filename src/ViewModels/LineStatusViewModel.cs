@@ -75,9 +75,9 @@ namespace WeltaTix.ViewModels
 
         public override async Task LoadData()
         {
-            var status = await rainbowBoardService.GetRainbowBoardStatuses();
+            var statuses = await rainbowBoardService.GetRainbowBoardStatuses();
 
-            var sections = status
+            var sections = statuses
                 .Select(status => new { status, sections = RouteSections[status.RouteId] })
                 .SelectMany(a => a.sections.Select(s => new { section = s, statusId = int.Parse(a.status.StatusId) }))
                 .GroupBy(s => s.section)
@@ -108,7 +108,7 @@ namespace WeltaTix.ViewModels
         {
             Section_Southport = new MapLineSection
             {
-                Color = ToColor("#0072bc"),
+                Color = ToColor(LineColor.NORTHERN),
                 Locations = new List<MapLocation>
                 {
                     new MapLocation(53.6468807, -3.0027158),
@@ -265,7 +265,7 @@ namespace WeltaTix.ViewModels
 
             Section_Ormskirk = new MapLineSection
             {
-                Color = ToColor("#0072bc"),
+                Color = ToColor(LineColor.NORTHERN),
                 Locations = new List<MapLocation>
                 {
                     new MapLocation(53.5692018, -2.8812674),
@@ -358,7 +358,7 @@ namespace WeltaTix.ViewModels
 
             Section_HeadBolt = new MapLineSection
             {
-                Color = ToColor("#0072bc"),
+                Color = ToColor(LineColor.NORTHERN),
                 Locations = new List<MapLocation>
                 {
                     new MapLocation(53.4535409, -2.9682626),
@@ -408,7 +408,7 @@ namespace WeltaTix.ViewModels
 
             Section_HuntsCross = new MapLineSection
             {
-                Color = ToColor("#0072bc"),
+                Color = ToColor(LineColor.NORTHERN),
                 Locations = new List<MapLocation>
                 {
                     new MapLocation(53.4045477, -2.9802719),
@@ -517,7 +517,7 @@ namespace WeltaTix.ViewModels
 
             Section_Kirkdale = new MapLineSection
             {
-                Color = ToColor("#0072bc"),
+                Color = ToColor(LineColor.NORTHERN),
                 Locations = new List<MapLocation>
                 {
                     new MapLocation(53.4535409, -2.9682626),
@@ -547,7 +547,7 @@ namespace WeltaTix.ViewModels
 
             Section_Central = new MapLineSection
             {
-                Color = ToColor("#0072bc"),
+                Color = ToColor(LineColor.NORTHERN),
                 Locations = new List<MapLocation>
                 {
                     new MapLocation(53.4345544, -2.9874801),
@@ -617,7 +617,7 @@ namespace WeltaTix.ViewModels
         {
             Section_WestKirby = new MapLineSection
             {
-                Color = ToColor("#28A74C"),
+                Color = ToColor(LineColor.WIRRAL),
                 Locations = new List<MapLocation>
                 {
                     new MapLocation(53.4088708, -3.0687992),
@@ -686,7 +686,7 @@ namespace WeltaTix.ViewModels
 
             Section_NewBrighton = new()
             {
-                Color = ToColor("#28A74C"),
+                Color = ToColor(LineColor.WIRRAL),
                 Locations = new List<MapLocation>
                 {
                     new MapLocation(53.4374252445649, -3.04814376947437),
@@ -738,7 +738,7 @@ namespace WeltaTix.ViewModels
 
             Section_BHeadNorth = new()
             {
-                Color = ToColor("#28A74C"),
+                Color = ToColor(LineColor.WIRRAL),
                 Locations = new List<MapLocation>
                 {
                     new MapLocation(53.4088708, -3.0687992),
@@ -786,7 +786,7 @@ namespace WeltaTix.ViewModels
 
             Section_Loop = new()
             {
-                Color = ToColor("#28A74C"),
+                Color = ToColor(LineColor.WIRRAL),
 
                 Locations = new List<MapLocation>
                 {
@@ -837,7 +837,7 @@ namespace WeltaTix.ViewModels
 
             Section_Hooton = new()
             {
-                Color = ToColor("#28A74C"),
+                Color = ToColor(LineColor.WIRRAL),
                 Locations = new List<MapLocation>
                 {
                     new MapLocation(53.2921289, -2.9750938),
@@ -928,7 +928,7 @@ namespace WeltaTix.ViewModels
 
             Section_Chester = new()
             {
-                Color = ToColor("#28A74C"),
+                Color = ToColor(LineColor.WIRRAL),
                 Locations = new List<MapLocation>
                 {
                     new MapLocation(53.1970765766306, -2.87936870166765),
@@ -977,7 +977,7 @@ namespace WeltaTix.ViewModels
 
             Section_EPort = new()
             {
-                Color = ToColor("#28A74C"),
+                Color = ToColor(LineColor.WIRRAL),
                 Locations = new List<MapLocation>
                 {
                     new MapLocation(53.2921289, -2.9750938),
