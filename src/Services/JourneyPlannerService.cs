@@ -41,7 +41,7 @@ namespace WeltaTix.Services
 
                 foreach (JourneyOptionModel option in plan.Journeys)
                 {
-                    foreach ((JourneyLegModel leg, int i) in option.Legs.Select((p, r) => (p, r)))
+                    foreach ((JourneyLegModel leg, int i) in option.Legs.Select((leg, i) => (leg, i)))
                     {
                         leg.Origin = await stationsService.GetStationByCrs(leg.OriginCRS);
                         leg.Destination = await stationsService.GetStationByCrs(leg.DestinationCRS);
@@ -113,7 +113,7 @@ namespace WeltaTix.Services
 
         public void PopulateFareSavings(JourneyOptionModel journeyOption)
         {
-            double? singleFare = journeyOption.Fares.Where(f => f.Description.Contains("return", StringComparison.InvariantCultureIgnoreCase)).Min(f => (double?)f.Amount);
+            double? cheapestReturnFare = journeyOption.Fares.Where(f => f.Description.Contains("return", StringComparison.InvariantCultureIgnoreCase)).Min(f => (double?)f.Amount);
 
             foreach (FareModel fare in journeyOption.Fares)
             {
@@ -139,14 +139,14 @@ namespace WeltaTix.Services
 
             void PopulateSummary(FareModel fare, int numberOfReturns)
             {
-                if (numberOfReturns > 0 && singleFare.HasValue)
+                if (numberOfReturns > 0 && cheapestReturnFare.HasValue)
                 {
                     fare.SaveSummary = new FormattedString()
                     {
                         Spans =
                         {
                             new Span { Text = "Save ", FontFamily="Sailec" },
-                            new Span { Text = $"£{((singleFare * numberOfReturns) - fare.Amount):N2}", FontFamily="SailecBold" },
+                            new Span { Text = $"£{((cheapestReturnFare * numberOfReturns) - fare.Amount):N2}", FontFamily="SailecBold" },
                             new Span { Text = $" based on {numberOfReturns} return trips", FontFamily="Sailec" }
                         }
                     };

@@ -20,9 +20,9 @@ namespace WeltaTix.Services
         public async Task<List<DestinationModel>> GetDestinations()
         {
             var journeys = LoadItems();
-            foreach (var c in journeys)
+            foreach (var destination in journeys)
             {
-                c.Station = await stationsService.GetStationByCrs(c.Crs);
+                destination.Station = await stationsService.GetStationByCrs(destination.Crs);
             }
             return journeys;
         }
@@ -61,8 +61,7 @@ namespace WeltaTix.Services
 
         List<DestinationModel> LoadItems()
         {
-            List<DestinationModel> journeys = Preferences.Default.GetObject(MY_JOURNEYS, new List<DestinationModel>());
-            return journeys;
+            return Preferences.Default.GetObject(MY_JOURNEYS, new List<DestinationModel>());
         }
 
         public void RemoveDestination(DestinationModel item)

@@ -43,8 +43,8 @@ namespace WeltaTix.Services
 
         async Task<string> RegisterForRemoteNotifications()
         {
-            var callback = await Permissions.RequestAsync<Notification>();
-            if (callback == PermissionStatus.Granted)
+            var status = await Permissions.RequestAsync<Notification>();
+            if (status == PermissionStatus.Granted)
             {
                 try
                 {
@@ -97,7 +97,7 @@ namespace WeltaTix.Services
             List<Task> saveTasks = new List<Task>();
             if (!alerts.Where(a => a.StartDestination?.Crs == home.Crs && a.EndDestination?.Crs == work.Crs).Any())
             {
-                Alert alert1 = new WeltaTix.Models.Alert
+                Alert homeToWorkAlert = new WeltaTix.Models.Alert
                 {
                     StartCRS = home.Crs,
                     StartDestination = home,
@@ -109,11 +109,11 @@ namespace WeltaTix.Services
                     StartTime = TimeSpan.FromHours(7),
                     EndTime = TimeSpan.FromHours(9)
                 };
-                saveTasks.Add(remoteAPIService.SaveAlert(notificationToken, instanceId, DeviceType(), alert1));
+                saveTasks.Add(remoteAPIService.SaveAlert(notificationToken, instanceId, DeviceType(), homeToWorkAlert));
             }
             if (!alerts.Where(a => a.StartDestination?.Crs == work.Crs && a.EndDestination?.Crs == home.Crs).Any())
             {
-                Alert alert2 = new WeltaTix.Models.Alert
+                Alert workToHomeAlert = new WeltaTix.Models.Alert
                 {
                     StartCRS = work.Crs,
                     StartDestination = work,
@@ -125,7 +125,7 @@ namespace WeltaTix.Services
                     StartTime = TimeSpan.FromHours(16),
                     EndTime = TimeSpan.FromHours(18)
                 };
-                saveTasks.Add(remoteAPIService.SaveAlert(notificationToken, instanceId, DeviceType(), alert2));
+                saveTasks.Add(remoteAPIService.SaveAlert(notificationToken, instanceId, DeviceType(), workToHomeAlert));
             }
 
             if (saveTasks.Any())

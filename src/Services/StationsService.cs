@@ -17,8 +17,7 @@ public class StationsService
     private Lazy<SQLiteAsyncConnection> connection = new Lazy<SQLiteAsyncConnection>(
         () =>
         {
-            string databasePath;
-            databasePath = StorageConstants.DatabasePath;
+            string databasePath = StorageConstants.DatabasePath;
 
             var stationDataTask = FileSystem.OpenAppPackageFileAsync(StorageConstants.DatabaseFilename ?? "");
             using var stationData = stationDataTask.Result;
@@ -26,7 +25,7 @@ public class StationsService
             {
                 stationData.CopyTo(memoryStream);
                 File.WriteAllBytes(databasePath, memoryStream.ToArray());
-                return new SQLiteAsyncConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache, storeDateTimeAsTicks: true);
+                return new SQLiteAsyncConnection(databasePath, StorageConstants.Flags, storeDateTimeAsTicks: true);
             }
         });
 
@@ -39,8 +38,7 @@ public class StationsService
     public async Task<List<Station>> GetStations(bool onlyBramevik)
     {
         var query = connection.Value.Table<Station>().Where(s => !onlyBramevik || s.IsBramevik).OrderBy(s => s.Name);
-        var stations = await query.ToListAsync();
-        return stations;
+        return await query.ToListAsync();
     }
 
     public async Task<List<Station>> SearchStations(string query)
@@ -59,7 +57,7 @@ public class StationsService
             var query = connection.Value.Table<Station>().Where(s => s.CrsCode == crs);
             var results = await query.ToListAsync();
             var station = results.FirstOrDefault();
-            stationsByCrs.AddOrUpdate(crs, k => station, (k, s0) => station);
+            stationsByCrs.AddOrUpdate(crs, k => station, (k, existing) => station);
         }
 
         return stationsByCrs[crs];
@@ -72,12 +70,12 @@ public class StationsService
         var loc = new Microsoft.Maui.Devices.Sensors.Location(lat, lon);
         var orderedStations = stations.OrderBy(s => Microsoft.Maui.Devices.Sensors.Location.CalculateDistance(loc, new Microsoft.Maui.Devices.Sensors.Location(s.Lat, s.Lon), Microsoft.Maui.Devices.Sensors.DistanceUnits.Kilometers)).Take(count).ToList();
 
-        return orderedStations.ToList();
+        return orderedStations;
     }
 
     public async Task<StationStatus> GetStationStatus(string crs, int offset)
     {
-        var status = await memoryCache.GetOrCreateAsync($"{crs}:{offset}:{DateTime.Now:yyyy-MM-dd HH:mm}", async e =>
+        return await memoryCache.GetOrCreateAsync($"{crs}:{offset}:{DateTime.Now:yyyy-MM-dd HH:mm}", async e =>
         {
             // Presenting data is pointless if it's more than 1 minute old so
             // set an expiration and it will refresh the memory cache if data is older
@@ -86,8 +84,6 @@ public class StationsService
             // Call the remote API to get the latest status
             return await remoteAPIService.GetDepartures(crs, offset);
         });
-
-        return status;
     }
 
     public async Task PopulateDepartures(Station station, StationStatus status)
@@ -169,17 +165,17 @@ public class StationsService
         if (stops.Any(s => s.OnWirral))
         {
             // There is so add in a tunnel stop
-            bool lastLocation = stops.First().OnWirral;
+            bool lastOnWirral = stops.First().OnWirral;
 
             var tunnelsToInsertAt = new List<int>();
             for (int stopIndex = 0; stopIndex < stops.Count; stopIndex++)
             {
-                if (stops[stopIndex].OnWirral != lastLocation)
+                if (stops[stopIndex].OnWirral != lastOnWirral)
                 {
                     tunnelsToInsertAt.Add(stopIndex);
                 }
 
-                lastLocation = stops[stopIndex].OnWirral;
+                lastOnWirral = stops[stopIndex].OnWirral;
             }
 
             for (var index = 0; index < tunnelsToInsertAt.Count; index++)
