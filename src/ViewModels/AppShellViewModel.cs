@@ -47,7 +47,7 @@ public class AppShellViewModel : BaseViewModel
             if(status.Incidents.Any())
             {
                 var modal = Ioc.Default.GetService<Views.AlertPage>();
-                ((Views.IPopupPage)modal).Parameters = new Dictionary<string, object>
+                modal.Parameters = new Dictionary<string, object>
                 {
                     { "AlertBannerModel", rainbowBoardService.RouteIncidentToBanner(status, status.Incidents.First()) }
                 };
@@ -57,19 +57,19 @@ public class AppShellViewModel : BaseViewModel
         }
         switch (menuItem.Text)
         {
-            case "My Journeys":
+            case FlyoutMenuConstants.MyJourneys:
                 GoToMainPage();
                 break;
-            case "Journey Planner":
+            case FlyoutMenuConstants.JourneyPlanner:
                 await GoToPage("//JourneyPlannerPage");
                 break;
-            case "Help & Support":
+            case FlyoutMenuConstants.HelpAndSupport:
                 await GoToPage("//HelpAndSupportPage");
                 break;
-            case "Live Departures":
+            case FlyoutMenuConstants.Departures:
                 await GoToPage("//StationsPage");
                 break;
-            case "Station Map":
+            case FlyoutMenuConstants.Map:
                 await GoToPage("//MapPage");
                 break;
         }
@@ -88,31 +88,31 @@ public class AppShellViewModel : BaseViewModel
                 FlyoutItems.Clear();
                 FlyoutItems.Add(new FlyoutItemModel
                 {
-                    Text = "My Journeys",
+                    Text = FlyoutMenuConstants.MyJourneys,
                     Icon = "\uE1B0",
                     FlyoutItemType = FlyoutItemTypes.MainMenu
                 });
                 FlyoutItems.Add(new FlyoutItemModel
                 {
-                    Text = "Live Departures",
+                    Text = FlyoutMenuConstants.Departures,
                     Icon = "\U0000f239",
                     FlyoutItemType = FlyoutItemTypes.MainMenu
                 });
                 FlyoutItems.Add(new FlyoutItemModel
                 {
-                    Text = "Station Map",
+                    Text = FlyoutMenuConstants.Map,
                     Icon = "\U0000f279",
                     FlyoutItemType = FlyoutItemTypes.MainMenu
                 });
                 FlyoutItems.Add(new FlyoutItemModel
                 {
-                    Text = "Journey Planner",
+                    Text = FlyoutMenuConstants.JourneyPlanner,
                     Icon = "\U0000f0f2",
                     FlyoutItemType = FlyoutItemTypes.MainMenu
                 });
                 FlyoutItems.Add(new FlyoutItemModel
                 {
-                    Text = "Help & Support",
+                    Text = FlyoutMenuConstants.HelpAndSupport,
                     Icon = "\uf059",
                     FlyoutItemType = FlyoutItemTypes.MainMenu
                 });

@@ -74,11 +74,11 @@ namespace WeltaTix.ViewModels
             }
         }
 
-        private async void OnDisplayTrainProgressExecuted(DepartureModel obj)
+        private async void OnDisplayTrainProgressExecuted(DepartureModel departure)
         {
             var parameters = new Dictionary<string, object>
             {
-                { "DepartureModel", obj }
+                { "DepartureModel", departure }
             };
 
             await GoToPage(nameof(TrainProgressPage), parameters);

@@ -89,7 +89,7 @@ namespace WeltaTix.ViewModels
                 Item.OverrideLocation = null;
             }
 
-            var error = await myJourneysService.Save(Item) as string;
+            var error = await myJourneysService.Save(Item);
             if (error != null)
             {
                 await Shell.Current.DisplayAlert("Error", error, "Ok");

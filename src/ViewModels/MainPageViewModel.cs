@@ -111,7 +111,7 @@ public class MainPageViewModel : BaseViewModel
         }
 
         var modal = Ioc.Default.GetService<Views.AlertPage>();
-        ((Views.IPopupPage)modal).Parameters = new Dictionary<string, object>
+        modal.Parameters = new Dictionary<string, object>
         {
             { "AlertBannerModel", banner }
         };
