@@ -16,9 +16,9 @@ namespace WeltaTix.Views;
 public partial class EditMyJourneysPage : ContentPage
 {
     // An alert card of the alerts list.
-    private class AlertItemTemplateLoader { public EditMyJourneysPage root; public object LoadDataTemplate() => root.CreateJourneyItemView(); }
+    private class AlertItemTemplateLoader { public EditMyJourneysPage root; public object LoadDataTemplate() => root.CreateAlertItemView(); }
 
-    private View CreateJourneyItemView()
+    private View CreateAlertItemView()
     {
         var journeyGrid = new Grid
         {

@@ -60,22 +60,22 @@ public partial class TrainProgressPage : ContentPage, IPopupPage
             Text = "Train Progress",
             Style = (Style)FindStaticResource("TitleLabel")
         };
-        var stackLayout = new StackLayout();
-        stackLayout.Children.Add(title);
-        Shell.SetTitleView(this, stackLayout);
+        var titleView = new StackLayout();
+        titleView.Children.Add(title);
+        Shell.SetTitleView(this, titleView);
 
-        var dataTemplate = new DataTemplate(LoadTrainProgressLineTemplate);
-        this.Resources.Add("TrainProgressLineTemplate", dataTemplate);
-        var dataTemplate2 = new DataTemplate(LoadTrainProgressWithDescriptionTemplate);
-        this.Resources.Add("TrainProgressWithDescriptionTemplate", dataTemplate2);
-        var dataTemplate3 = new DataTemplate(LoadTrainProgressBridgeTemplate);
-        this.Resources.Add("TrainProgressBridgeTemplate", dataTemplate3);
+        var lineTemplate = new DataTemplate(LoadTrainProgressLineTemplate);
+        this.Resources.Add("TrainProgressLineTemplate", lineTemplate);
+        var withDescriptionTemplate = new DataTemplate(LoadTrainProgressWithDescriptionTemplate);
+        this.Resources.Add("TrainProgressWithDescriptionTemplate", withDescriptionTemplate);
+        var bridgeItemTemplate = new DataTemplate(LoadTrainProgressBridgeTemplate);
+        this.Resources.Add("TrainProgressBridgeTemplate", bridgeItemTemplate);
 
         var trainProgressTemplateSelector = new TrainProgressTemplateSelector
         {
-            TrainProgressLineTemplate = dataTemplate,
-            TrainProgressWithDescriptionTemplate = dataTemplate2,
-            TrainProgressBridgeTemplate = dataTemplate3
+            TrainProgressLineTemplate = lineTemplate,
+            TrainProgressWithDescriptionTemplate = withDescriptionTemplate,
+            TrainProgressBridgeTemplate = bridgeItemTemplate
         };
         this.Resources.Add("TrainProgressTemplateSelector", trainProgressTemplateSelector);
         this.Resources.Add(resources);
@@ -87,17 +87,17 @@ public partial class TrainProgressPage : ContentPage, IPopupPage
         grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
         grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
 
-        var border = new Border
+        var headerBorder = new Border
         {
             StrokeThickness = 0.0,
             StrokeShape = new RoundRectangle { CornerRadius = new CornerRadius(0.0, 0.0, 15.0, 15.0) },
             HeightRequest = 100.0,
             VerticalOptions = LayoutOptions.Start
         };
-        Grid.SetRow(border, 0);
-        border.SetAppThemeColor(BackgroundColorProperty, (Color)FindStaticResource("Primary"), (Color)FindStaticResource("PrimaryDark"));
+        Grid.SetRow(headerBorder, 0);
+        headerBorder.SetAppThemeColor(BackgroundColorProperty, (Color)FindStaticResource("Primary"), (Color)FindStaticResource("PrimaryDark"));
 
-        var grid2 = new Grid
+        var headerGrid = new Grid
         {
             Margin = new Thickness(20.0),
             ColumnDefinitions = new ColumnDefinitionCollection(
@@ -107,7 +107,7 @@ public partial class TrainProgressPage : ContentPage, IPopupPage
             HorizontalOptions = LayoutOptions.Fill
         };
 
-        var image = new Image
+        var headerIcon = new Image
         {
             Source = ImageSource.FromFile("trainprogress"),
             Aspect = Aspect.AspectFit,
@@ -116,39 +116,39 @@ public partial class TrainProgressPage : ContentPage, IPopupPage
             Margin = new Thickness(0.0, 0.0, 10.0, 0.0),
             VerticalOptions = LayoutOptions.Start
         };
-        Grid.SetColumn(image, 0);
-        grid2.Children.Add(image);
+        Grid.SetColumn(headerIcon, 0);
+        headerGrid.Children.Add(headerIcon);
 
-        var stackLayout2 = new StackLayout();
-        Grid.SetColumn(stackLayout2, 1);
-        var label = new Label
+        var destinationLayout = new StackLayout();
+        Grid.SetColumn(destinationLayout, 1);
+        var destinationLabel = new Label
         {
             FontFamily = "SailecBold",
             FontSize = 20.0
         };
-        label.SetBinding(Label.TextProperty, "DepartureModel.Name");
-        stackLayout2.Children.Add(label);
+        destinationLabel.SetBinding(Label.TextProperty, "DepartureModel.Name");
+        destinationLayout.Children.Add(destinationLabel);
 
-        var horizontalStackLayout = new HorizontalStackLayout();
-        var label2 = new Label
+        var viaLayout = new HorizontalStackLayout();
+        var viaCaptionLabel = new Label
         {
             Text = "via",
             FontSize = 14.0,
             Margin = new Thickness(0.0, 0.0, 5.0, 0.0)
         };
-        label2.SetBinding(IsVisibleProperty, new Binding("DepartureModel.Via", converter: isStringNotNullOrWhiteSpaceConverter));
-        horizontalStackLayout.Children.Add(label2);
-        var label3 = new Label
+        viaCaptionLabel.SetBinding(IsVisibleProperty, new Binding("DepartureModel.Via", converter: isStringNotNullOrWhiteSpaceConverter));
+        viaLayout.Children.Add(viaCaptionLabel);
+        var viaLabel = new Label
         {
             FontFamily = "SailecBold",
             FontSize = 16.0
         };
-        label3.SetBinding(Label.TextProperty, "DepartureModel.Via");
-        horizontalStackLayout.Children.Add(label3);
-        stackLayout2.Children.Add(horizontalStackLayout);
-        grid2.Children.Add(stackLayout2);
+        viaLabel.SetBinding(Label.TextProperty, "DepartureModel.Via");
+        viaLayout.Children.Add(viaLabel);
+        destinationLayout.Children.Add(viaLayout);
+        headerGrid.Children.Add(destinationLayout);
 
-        var border2 = new Border
+        var lineBadge = new Border
         {
             StrokeThickness = 0.0,
             StrokeShape = new RoundRectangle { CornerRadius = new CornerRadius(3.0, 3.0, 3.0, 3.0) },
@@ -157,9 +157,9 @@ public partial class TrainProgressPage : ContentPage, IPopupPage
             HorizontalOptions = LayoutOptions.End,
             VerticalOptions = LayoutOptions.End
         };
-        Grid.SetColumn(border2, 1);
-        border2.SetBinding(BackgroundColorProperty, "DepartureModel.LineModel.Color");
-        var label4 = new Label
+        Grid.SetColumn(lineBadge, 1);
+        lineBadge.SetBinding(BackgroundColorProperty, "DepartureModel.LineModel.Color");
+        var lineNameLabel = new Label
         {
             TextColor = Colors.White,
             FontFamily = "SailecBold",
@@ -168,11 +168,11 @@ public partial class TrainProgressPage : ContentPage, IPopupPage
             HorizontalTextAlignment = TextAlignment.Center,
             FontSize = 14.0
         };
-        label4.SetBinding(Label.TextProperty, "DepartureModel.LineModel.Name");
-        border2.Content = label4;
-        grid2.Children.Add(border2);
-        border.Content = grid2;
-        grid.Children.Add(border);
+        lineNameLabel.SetBinding(Label.TextProperty, "DepartureModel.LineModel.Name");
+        lineBadge.Content = lineNameLabel;
+        headerGrid.Children.Add(lineBadge);
+        headerBorder.Content = headerGrid;
+        grid.Children.Add(headerBorder);
 
         var activityIndicator = new ActivityIndicator
         {
@@ -195,8 +195,8 @@ public partial class TrainProgressPage : ContentPage, IPopupPage
         this.progressStack.Margin = new Thickness(0.0, 0.0, 0.0, 90.0);
         this.progressStack.SetBinding(BindableLayout.ItemsSourceProperty, "DepartureModel.Calling");
         BindableLayout.SetItemTemplateSelector(this.progressStack, trainProgressTemplateSelector);
-        var dataTemplate4 = new DataTemplate(LoadEmptyViewTemplate);
-        BindableLayout.SetEmptyViewTemplate(this.progressStack, dataTemplate4);
+        var emptyViewTemplate = new DataTemplate(LoadEmptyViewTemplate);
+        BindableLayout.SetEmptyViewTemplate(this.progressStack, emptyViewTemplate);
         progressGrid.Children.Add(this.progressStack);
 
         this.trainIcon.ZIndex = 100;
