@@ -113,11 +113,11 @@ public class MainActivity : MauiAppCompatActivity
 
             foreach (var child in children)
             {
-                var touchPosition = new int[2];
-                child.GetLocationOnScreen(touchPosition);
+                var childLocation = new int[2];
+                child.GetLocationOnScreen(childLocation);
                 var rectWidth = child.Width;
                 var rectHeight = child.Height;
-                var rect = new Rect(touchPosition[0], touchPosition[1], rectWidth, rectHeight);
+                var rect = new Rect(childLocation[0], childLocation[1], rectWidth, rectHeight);
 
                 if (rect.Contains(e.GetX(), e.GetY()))
                 {

@@ -22,8 +22,8 @@ public partial class TrainProgressPage : ContentPage, IPopupPage
 
         if (!animate)
         {
-            ((VisualElement)trainIcon).IsVisible = false;
-            ((VisualElement)subIcon).IsVisible = false;
+            trainIcon.IsVisible = false;
+            subIcon.IsVisible = false;
         }
 
         float progress = (step - 1) / (float)line.TotalSteps;
@@ -89,13 +89,13 @@ public partial class TrainProgressPage : ContentPage, IPopupPage
                 if (Content.Height == 92f && (translation > 0f && translation < 90f && win == 700))
                 {
                     // While the line view is expanded there are 4 possible train icons that the user could see so we need to keep them all updated.
-                    ((VisualElement)trainIcon).IsVisible = true;
-                    ((VisualElement)subIcon).IsVisible = true;
+                    trainIcon.IsVisible = true;
+                    subIcon.IsVisible = true;
 
-                    ((VisualElement)trainIconTunnel).IsVisible = true;
-                    ((VisualElement)subIconTunnelWas).IsVisible = true;
-                    ((VisualElement)trainIconTrip).IsVisible = true;
-                    ((VisualElement)subIconTunnelWill).IsVisible = true;
+                    trainIconTunnel.IsVisible = true;
+                    subIconTunnelWas.IsVisible = true;
+                    trainIconTrip.IsVisible = true;
+                    subIconTunnelWill.IsVisible = true;
                     break;
                 }
 
@@ -106,12 +106,12 @@ public partial class TrainProgressPage : ContentPage, IPopupPage
 
                     MainThread.BeginInvokeOnMainThread(() =>
                     {
-                        ((VisualElement)trainIcon).IsVisible = true;
+                        trainIcon.IsVisible = true;
 
                         if (view.stop is TunnelModel && !isInTunnel && progressInSection > 0.2 && progressInSection < 0.8)
                         {
                             isInTunnel = true;
-                            ((VisualElement)subIcon).IsVisible = true;
+                            subIcon.IsVisible = true;
                             subIcon.FadeTo(1, 1500);
                         }
                         else if (isInTunnel && progressInSection > 0.8)
@@ -127,8 +127,8 @@ public partial class TrainProgressPage : ContentPage, IPopupPage
                 }
                 else if (!animate)
                 {
-                    ((VisualElement)trainIcon).IsVisible = false;
-                    ((VisualElement)subIcon).IsVisible = false;
+                    trainIcon.IsVisible = false;
+                    subIcon.IsVisible = false;
                 }
             }
         }
