@@ -1,4 +1,4 @@
-// Jobs 8-9: live departures and train progress, through the app as the console host starts it, against the rail API stand-in.
+// Live departures and train progress, through the app as the console host starts it, against the rail API stand-in.
 using System.Reflection;
 using System.Text.RegularExpressions;
 using WeltaTix.Host;

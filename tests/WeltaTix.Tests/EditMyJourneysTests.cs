@@ -1,4 +1,4 @@
-// Jobs 5-6: Edit My Journeys and a destination, through the app as the console host starts it, against the rail API stand-in.
+// Edit My Journeys and a destination, through the app as the console host starts it, against the rail API stand-in.
 using Plugin.Firebase.CloudMessaging;
 using WeltaTix.Host;
 using WeltaTix.Models;

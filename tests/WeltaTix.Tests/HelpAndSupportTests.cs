@@ -1,4 +1,4 @@
-// Jobs 13-14: help and support, report a problem and the rating prompt, through the app as the console host starts
+// Help and support, report a problem and the rating prompt, through the app as the console host starts
 // it, against the rail API stand-in.
 using Plugin.Maui.AppRating;
 using WeltaTix.Host;

@@ -1,4 +1,4 @@
-// Jobs 11-12: journey planner, journey options and details, through the app as the console host starts it, against the rail API stand-in.
+// Journey planner, journey options and details, through the app as the console host starts it, against the rail API stand-in.
 using System.Globalization;
 using System.Text.RegularExpressions;
 using WeltaTix.Host;

@@ -1,4 +1,4 @@
-// Job 4: the My Journeys dashboard, through the app as the console host starts it, against the rail API stand-in.
+// The My Journeys dashboard, through the app as the console host starts it, against the rail API stand-in.
 using System.Text.RegularExpressions;
 using WeltaTix.Host;
 using WeltaTix.Models;

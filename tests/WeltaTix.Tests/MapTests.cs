@@ -1,4 +1,4 @@
-// Job 10: the station map with line status, through the app as the console host starts it, against the rail API stand-in.
+// The station map with line status, through the app as the console host starts it, against the rail API stand-in.
 using System.Text.RegularExpressions;
 using WeltaTix.Host;
 using WeltaTix.ViewModels;

@@ -1,4 +1,4 @@
-// Jobs 1-3: the flyout menu with route statuses, the service status alert and the intro, through the app as the
+// The flyout menu with route statuses, the service status alert and the intro, through the app as the
 // console host starts it, against the rail API stand-in.
 using System.Reflection;
 using Microsoft.Extensions.Caching.Memory;

@@ -1,4 +1,4 @@
-// Job 7: the stations list and the station picker, through the app as the console host starts it, against the rail API stand-in.
+// The stations list and the station picker, through the app as the console host starts it, against the rail API stand-in.
 using WeltaTix.Host;
 
 namespace WeltaTix.Tests;
